@@ -113,7 +113,7 @@ namespace MiteZo.Builders
             var tabela = new PdfPTable(largurasDasColunas.Length) { HeaderRows = 0, WidthPercentage = 100f };
             tabela.SetWidths(largurasDasColunas);
             tabela.DefaultCell.BackgroundColor = TABLE_HEADER_BACKGROUND_COLOR;
-            tabela.DefaultCell.BorderColor = Color.BLACK;
+            tabela.DefaultCell.BorderColor = BaseColor.Black;
             tabela.DefaultCell.BorderWidth = 0.5F;
             tabela.DefaultCell.VerticalAlignment = VERTICAL_ALIGN_CENTER;
             tabela.DefaultCell.HorizontalAlignment = HORIZONTAL_ALIGN_LEFT;

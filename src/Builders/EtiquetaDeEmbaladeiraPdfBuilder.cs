@@ -59,8 +59,8 @@ namespace MiteZo.Builders
 
             doc.Open();
 
-            var fonteCodigo = FontFactory.GetFont("Helvetica-Bold", 8, Color.BLACK);
-            var fonteNome   = FontFactory.GetFont("Helvetica-Bold", 7, Color.BLACK);
+            var fonteCodigo = FontFactory.GetFont("Helvetica-Bold", 8, BaseColor.Black);
+            var fonteNome   = FontFactory.GetFont("Helvetica-Bold", 7, BaseColor.Black);
 
             float barcodeHeight       = Utilities.MillimetersToPoints(5f);
             float padVerticalBarcode  = Utilities.MillimetersToPoints(0.2f); // padding entre barcode e código
@@ -173,7 +173,7 @@ namespace MiteZo.Builders
             barcode.X = 0.9f;     
 
             // Criar imagem do código de barras e ajustar à largura útil
-            var imgBar = barcode.CreateImageWithBarcode(writer.DirectContent, Color.BLACK, Color.BLACK);
+            var imgBar = barcode.CreateImageWithBarcode(writer.DirectContent, BaseColor.Black, BaseColor.Black);
             // Keeps the barcode width at 1 point or more even when the side padding takes up the
             // whole label width.
             float maxBarWidth = Math.Max(1f, labelContentW - innerPaddingLR * 2f);

@@ -3,7 +3,7 @@ using iTextSharp.text;
 using iTextSharp.text.pdf;
 using PdfUtility;
 using System;
-using System.Drawing.Imaging;
+using SkiaSharp;
 using System.IO;
 using System.Linq;
 
@@ -311,8 +311,8 @@ namespace MiteZo.Builders
                     using (var ms = new MemoryStream(bytes))
                     {
                         // Fallback for formats iTextSharp cannot read directly: the image is
-                        // decoded with System.Drawing and passed on as BMP.
-                        return Image.GetInstance(System.Drawing.Image.FromStream(ms), ImageFormat.Bmp);
+                        // decoded with SkiaSharp and passed on as PNG.
+                        return Image.GetInstance(SKBitmap.Decode(ms), SKEncodedImageFormat.Png, 100);
                     }
                 }
                 catch { return null; }
@@ -333,8 +333,8 @@ namespace MiteZo.Builders
             };
             table.SetWidths(largurasDasColunas);
 
-            table.DefaultCell.BackgroundColor = iTextSharp.text.Color.WHITE;
-            table.DefaultCell.BorderColor = iTextSharp.text.Color.BLACK;
+            table.DefaultCell.BackgroundColor = BaseColor.White;
+            table.DefaultCell.BorderColor = BaseColor.Black;
             table.DefaultCell.BorderWidth = 1;
             table.DefaultCell.VerticalAlignment = VERTICAL_ALIGN_CENTER;
             table.DefaultCell.HorizontalAlignment = HORIZONTAL_ALIGN_LEFT;

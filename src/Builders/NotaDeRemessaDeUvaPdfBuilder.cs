@@ -1,5 +1,5 @@
 using System.IO;
-using System.Drawing.Imaging;
+using SkiaSharp;
 using DataTransfer.DTO;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
@@ -11,11 +11,11 @@ namespace MiteZo.Builders {
     /// totals, and three signature lines.
     /// </summary>
     public class NotaDeRemessaDeUvaPdfBuilder : BasicPdfWriter {
-        private readonly Font ARIAL_8 = FontFactory.GetFont(FontFactory.HELVETICA, 8, Font.NORMAL, Color.BLACK);
-        private readonly Font ARIAL_8_B = FontFactory.GetFont(FontFactory.HELVETICA_BOLD, 8, Color.BLACK);
-        private readonly Font ARIAL_9_B = FontFactory.GetFont(FontFactory.HELVETICA_BOLD, 9, Color.BLACK);
-        private readonly Font ARIAL_10_B = FontFactory.GetFont(FontFactory.HELVETICA_BOLD, 10, Color.BLACK);
-        private readonly Font ARIAL_14_B = FontFactory.GetFont(FontFactory.HELVETICA_BOLD, 14, Color.BLACK);
+        private readonly Font ARIAL_8 = FontFactory.GetFont(FontFactory.HELVETICA, 8, Font.NORMAL, BaseColor.Black);
+        private readonly Font ARIAL_8_B = FontFactory.GetFont(FontFactory.HELVETICA_BOLD, 8, BaseColor.Black);
+        private readonly Font ARIAL_9_B = FontFactory.GetFont(FontFactory.HELVETICA_BOLD, 9, BaseColor.Black);
+        private readonly Font ARIAL_10_B = FontFactory.GetFont(FontFactory.HELVETICA_BOLD, 10, BaseColor.Black);
+        private readonly Font ARIAL_14_B = FontFactory.GetFont(FontFactory.HELVETICA_BOLD, 14, BaseColor.Black);
         readonly NotaDeRemessaDeUvaDTO nota;
         public NotaDeRemessaDeUvaPdfBuilder(NotaDeRemessaDeUvaDTO nota) {
             this.nota = nota;
@@ -120,7 +120,7 @@ namespace MiteZo.Builders {
             addCampo(row2, nota.NomeDoArmazemDeDestino);
 
             addRotuloCampo(row2, "Endereço destino:");
-            addCampo(row2, nota.NomeDoArmazemDeDestino);
+            addCampo(row2, nota.EnderecoDoArmazemDeDestino);
             document.Add(row2);
         }
         private void escreveItensDaNota() {
@@ -170,8 +170,8 @@ namespace MiteZo.Builders {
             document.Add(sigTable);
         }
         /// <summary>
-        /// Tries the bytes as a direct PDF image first, then decodes them with System.Drawing and
-        /// converts them to BMP; returns null if both attempts fail or there are no bytes.
+        /// Tries the bytes as a direct PDF image first, then decodes them with SkiaSharp and
+        /// converts them to PNG; returns null if both attempts fail or there are no bytes.
         /// </summary>
         private Image getImageSafe(byte[] bytes) {
             if (bytes == null || bytes.Length == 0)
@@ -184,8 +184,8 @@ namespace MiteZo.Builders {
                     // The image is converted before the stream is disposed, so the returned object
                     // does not depend on the stream.
                     using (var ms = new MemoryStream(bytes)) {
-                        var img = System.Drawing.Image.FromStream(ms);
-                        return Image.GetInstance(img, ImageFormat.Bmp);
+                        var img = SKBitmap.Decode(ms);
+                        return Image.GetInstance(img, SKEncodedImageFormat.Png, 100);
                     }
                 } catch {
                     return null;
@@ -194,7 +194,7 @@ namespace MiteZo.Builders {
         }
         private void addHeader(PdfPTable t, string text) {
             var cell = new PdfPCell(new Phrase(text, ARIAL_8_B)) {
-                BackgroundColor = Color.WHITE,
+                BackgroundColor = BaseColor.White,
                 Border = PdfPCell.BOTTOM_BORDER | PdfPCell.TOP_BORDER | PdfPCell.LEFT_BORDER | PdfPCell.RIGHT_BORDER,
                 Padding = 6f,
                 HorizontalAlignment = Element.ALIGN_CENTER
@@ -258,7 +258,7 @@ namespace MiteZo.Builders {
             // Leading equal to 1x the font size keeps the two date lines close together.
             paragrafo.SetLeading(0f, 1f);
             paragrafo.Add(new Chunk(linha1 ?? "", ARIAL_8));
-            paragrafo.Add(Chunk.NEWLINE);
+            paragrafo.Add(Chunk.Newline);
             paragrafo.Add(new Chunk(linha2 ?? "", ARIAL_8));
 
             var cell = new PdfPCell {

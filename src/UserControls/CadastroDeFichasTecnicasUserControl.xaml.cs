@@ -4,9 +4,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using DataTransfer.DTO;
-using IxsaVan;
-using IxsaVan.Interfaces;
-using IxsaVan.Views;
+using GRBase;
+using GRBase.Interfaces;
+using GRBase.Views;
 using MiteZo.ViewModels;
 using MiteZo.Views;
 

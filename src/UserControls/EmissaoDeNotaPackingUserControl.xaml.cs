@@ -48,6 +48,7 @@ namespace MiteZo.UserControls
 
         private void btIncluir_OnClick(object sender, RoutedEventArgs e)
         {
+            ViewModel.IncluirNota(IncluiNota);
         }
     }
 }

@@ -29,10 +29,9 @@ namespace MiteZo.UserControls
         }
 
         /// <summary>
-        /// One token for the control's lifetime. After Unloaded cancels it, a later Loaded
-        /// re-enters the loop, which exits at once, so the ranking stops refreshing for good.
+        /// Each Loaded starts its loop with a fresh token, which Unloaded cancels.
         /// </summary>
-        private readonly CancellationTokenSource cancellationToken = new CancellationTokenSource();
+        private CancellationTokenSource cancellationToken = new CancellationTokenSource();
 
         private async Task iniciaLoopAsync()
         {
@@ -62,6 +61,7 @@ namespace MiteZo.UserControls
         {
             try
             {
+                cancellationToken = new CancellationTokenSource();
                 await iniciaLoopAsync();
             }
             catch

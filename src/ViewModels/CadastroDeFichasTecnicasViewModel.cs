@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DataTransfer.DTO;
-using IxsaVan.Interfaces;
-using IxsaVan.viewModel;
+using GRBase.Interfaces;
+using GRBase.viewModel;
 using Presentation.Infra.Collections;
 using WebserviceClients.Rest;
 

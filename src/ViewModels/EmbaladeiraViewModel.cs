@@ -1,7 +1,7 @@
 using DataTransfer.DTO;
-using Facilities.Caches.Cache;
-using IxsaVan.Interfaces;
-using IxsaVan.viewModel;
+using static Facilities.Caches.Cache;
+using GRBase.Interfaces;
+using GRBase.viewModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -168,9 +168,8 @@ namespace MiteZo.ViewModels
 		private void validaFormulario()
 		{
 			errors.Clear();
-			// Only the name is checked on save; the employee rule runs only when IdFuncionario
-			// changes, so an untouched blank employee does not block saving.
 			validaNome();
+			validaFuncionario();
 		}
 
 		private void validaNome()

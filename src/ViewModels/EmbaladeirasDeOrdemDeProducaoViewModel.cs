@@ -1,7 +1,6 @@
 using DataTransfer.DTO;
 using Facilities.classes;
-using AlsaRel.Infra.VM;
-using IxsaVan.viewModel;
+using GRBase.viewModel;
 using Presentation.Infra.Collections;
 using System;
 using System.Collections.Generic;

@@ -1,9 +1,8 @@
 using DataTransfer.DTO;
 using Facilities.Caches;
 using Facilities.classes;
-using AlsaRel.Infra.VM;
-using IxsaVan.Interfaces;
-using IxsaVan.viewModel;
+using GRBase.Interfaces;
+using GRBase.viewModel;
 using Presentation.Infra.Collections;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using DataTransfer.DTO;
 using Facilities.Caches;
 using Facilities.classes;
 using Presentation.Infra.Collections;
-using Presentation.Infra.Validation;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -200,9 +199,10 @@ namespace MiteZo.ViewModels
                 }
                 viewServices.ShowWaitCursor();
 
-                // The shipment is saved first because each pallet needs its Id; if the pallet post
-                // fails, the shipment is already stored.
+                // The shipment is saved first because each pallet needs its Id; the Id is kept so
+                // that saving again after a failed pallet post updates the same shipment.
                 IdentificadorDTO expedicaoSalva = RestClient.Post<IdentificadorDTO>("PackingAPI/Expedicoes/SalvaExpedicao", expedicao);
+                expedicao.Id = expedicaoSalva.Id;
 
                 if (palletsSelecionados.Count > 0)
                 {

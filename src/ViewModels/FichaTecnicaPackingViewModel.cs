@@ -1,9 +1,8 @@
 using DataTransfer.DTO;
-using Facilities.Caches.Cache;
+using static Facilities.Caches.Cache;
 using Facilities.classes;
-using AlsaRel.Infra.VM;
-using IxsaVan.Interfaces;
-using IxsaVan.viewModel;
+using GRBase.Interfaces;
+using GRBase.viewModel;
 using Infra.TypeExtension;
 using Presentation.Infra.Collections;
 using System;

@@ -20,10 +20,9 @@ namespace MiteZo.ViewModels
     /// Edits one technical sheet in place on the DTO passed in; Salva writes the id the service
     /// returns back onto that DTO.
     /// </summary>
-    public class FichaTecnicaViewModel : GRBase.viewModel.VmBase
+    public partial class FichaTecnicaViewModel : GRBase.viewModel.VmBase
     {
         private readonly IViewServices viewServices;
-        private readonly bool isModoConsulta;
 
         #region Construtor
 
@@ -31,7 +30,7 @@ namespace MiteZo.ViewModels
         {
             Ficha = ficha;
             this.viewServices = viewServices;
-            this.isModoConsulta = isModoConsulta;
+            IsModoConsulta = isModoConsulta;
             Produtos = ItemDeEstoqueCache.Itens;
             viewServices.ShowDefaultCursor();
         }
@@ -44,8 +43,6 @@ namespace MiteZo.ViewModels
         public ExtendedObservableCollection<ItemVM> Itens { get; } = new ExtendedObservableCollection<ItemVM>();
 
         public List<ItemDeEstoqueDTO> Produtos { get; }
-
-        public bool IsModoConsulta => isModoConsulta;
 
         public int Id
         {
@@ -153,7 +150,16 @@ namespace MiteZo.ViewModels
                 {
                     IdFichaTecnica = Ficha.Id, // <-- Referência correta à ficha pai
                     IdItemDeEstoque = item.Id,
-                    ItemDeEstoque = item,
+                    ItemDeEstoque = new FichaTecnicaPackingDTO.ItemDeEstoqueDTO
+                    {
+                        Id = item.Id,
+                        Nome = item.Nome,
+                        UnidadeDeMedida = new FichaTecnicaPackingDTO.UnidadeDeMedidaDTO
+                        {
+                            Id = item.IdUnidade,
+                            Abreviatura = item.Unidade.Abreviatura
+                        }
+                    },
                     Quantidade = 1,
                 }));
                 // The grid is rebuilt from Ficha.Itens, so it shows the DTO as it is after the
@@ -179,18 +185,9 @@ namespace MiteZo.ViewModels
         {
             errors.Clear();
 
-            validaId();
             validaItens();
         }
 
-        private void validaId()
-        {
-            base.RemoveErrors(() => Id);
-            // The sheet is refused while its id is zero or negative.
-            if (Ficha.Id <= 0)
-                base.AddError(() => Id, "Informação obrigatória");
-            base.RaiseErrorsChanged(() => Id);
-        }
         private void validaItens()
         {
             base.RemoveErrors(() => Itens);
@@ -208,16 +205,14 @@ namespace MiteZo.ViewModels
         {
             public FichaTecnicaPackingDTO.ItemDTO Item { get; }
 
-            /// <summary>
-            /// A null item shows id 0 in the grid.
-            /// </summary>
-            public int Id => Item?.Id ?? 0;
+            public int Id => Item.ItemDeEstoque.Id;
 
             public string Produto => Item?.ItemDeEstoque?.Nome ?? "DICT";
 
             public decimal? Quantidade
             {
                 get => Item?.Quantidade;
+                set => Item.Quantidade = value.GetValueOrDefault();
             }
 
             public ItemVM(FichaTecnicaPackingDTO.ItemDTO item)

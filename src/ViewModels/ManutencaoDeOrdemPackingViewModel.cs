@@ -301,7 +301,7 @@ namespace MiteZo.ViewModels
             if (fichaOrigem == null || ordemDestino == null)
                 return;
 
-            var fichaConvertida = new DataTransfer.DTO.OrdemDeProducaoPackingDTO.FichaTecnicaPackingDTO
+            var fichaConvertida = new DataTransfer.DTO.OrdemDeProducaoPackingDTO.FichaTecnicaDTO
             {
                 Id = fichaOrigem.Id,
                 Descricao = fichaOrigem.Descricao,

@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using Constants.VO;
 using DataTransfer.DTO;
 using DataTransfer.Proxy;
-using Domain.ApplicationService;
 using Domain.entity;
 using Facilities.Caches;
 using Presentation.Infra.Collections;
@@ -377,7 +376,7 @@ public class OrdemDeProducaoPackingViewModel : VmBase
             // After a sheet is created the cached list is dropped so Fichas fetches it again,
             // including the new one.
             fichas = null;
-            notify(nameof(fichas));
+            notify(nameof(Fichas));
         }
         catch (Exception err)
         {
@@ -470,7 +469,9 @@ public class OrdemDeProducaoPackingViewModel : VmBase
     public void RemoveImportador()
     {
         IdImportador = null;
+        ordem.NomeImportador = null;
         notify(nameof(IdImportador));
+        notify(nameof(NomeImportador));
     }
 
     public void SelecionaLavoura()

@@ -4,7 +4,6 @@ using System.Linq;
 
 using DataTransfer.DTO;
 using Facilities.Caches;
-using GR.Presentation.Infra;
 using GRBase.Interfaces;
 using GRBase.viewModel;
 using MiteZo.Views;

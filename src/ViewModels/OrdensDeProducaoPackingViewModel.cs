@@ -1,8 +1,8 @@
 using DataTransfer.DTO;
-using IxsaVan;
-using IxsaVan.BusinessRules;
-using IxsaVan.Interfaces;
-using IxsaVan.viewModel;
+using GRBase;
+using GRBase.BusinessRules;
+using GRBase.Interfaces;
+using GRBase.viewModel;
 using MiteZo.Builders;
 using MiteZo.Interfaces;
 using Newtonsoft.Json;
@@ -17,7 +17,6 @@ using Facilities.Caches;
 using Facilities.classes;
 using Presentation.Infra.Collections;
 using Constants;
-using Infra;
 using Infra.TypeExtension;
 using Constants.VO;
 using WebserviceClients.Rest;
@@ -367,7 +366,7 @@ namespace MiteZo.ViewModels
                 }
                 // The total row is always appended last. CriaPallets relies on this when it
                 // inserts new pallets just before it.
-                Pallets.AddItem(new SumarioDePalletsProduzidosVM(pallets));
+                Pallets.AddItem(new SumarioDePalletsProduzidosVM(Pallets));
             }
 
             #endregion
@@ -424,7 +423,7 @@ namespace MiteZo.ViewModels
 
         public class SumarioDePalletsProduzidosVM : PalletProduzidoVM
         {
-            private readonly IEnumerable<OrdemDeProducaoPackingDTO.PalletDaProducaoDTO> pallets;
+            private readonly IEnumerable<PalletProduzidoVM> pallets;
 
             /// <summary>
             /// The total row can never be selected, so obtemPalletsSelecionados never returns it.
@@ -432,11 +431,10 @@ namespace MiteZo.ViewModels
             public override bool IsSelecionado => false;
             public override string NumeroDoPallet => "TOTAL";
             /// <summary>
-            /// The sums read the list given at construction, which is a separate copy of the
-            /// group's pallets. Pallets inserted into the group later are not counted in this row.
+            /// The sums read the group's current rows, leaving out this total row.
             /// </summary>
-            public override decimal Volume => pallets.Sum(p => p.Volume);
-            public override int Caixas => pallets.Sum(p => p.Caixas);
+            public override decimal Volume => pallets.Where(p => !p.IsTotal).Sum(p => p.Volume);
+            public override int Caixas => pallets.Where(p => !p.IsTotal).Sum(p => p.Caixas);
             public override bool IsTotal => true;
             public override bool IsCheckBoxVisivel => false;
 
@@ -444,7 +442,7 @@ namespace MiteZo.ViewModels
 
             public SumarioDePalletsProduzidosVM() { }
 
-            public SumarioDePalletsProduzidosVM(IEnumerable<OrdemDeProducaoPackingDTO.PalletDaProducaoDTO> pallets)
+            public SumarioDePalletsProduzidosVM(IEnumerable<PalletProduzidoVM> pallets)
             {
                 this.pallets = pallets;
             }
@@ -514,7 +512,7 @@ namespace MiteZo.ViewModels
         {
             public event Action<ExpedicaoVM, bool> OnSelecionadoChanged;
 
-            public OrdemDeProducaoPackingDTO.ExpedicaoDTO Expedicao;
+            public OrdemDeProducaoPackingDTO.ExpedicaoDTO Expedicao { get; }
 
 
             public virtual int Id => Expedicao.Id;
@@ -560,7 +558,7 @@ namespace MiteZo.ViewModels
 
         public class NotaVM : VmBase
         {
-            public OrdemDeProducaoPackingDTO.NotaFiscalDeSaidaDTO Nota;
+            public OrdemDeProducaoPackingDTO.NotaFiscalDeSaidaDTO Nota { get; }
 
             public virtual string NumeroDaNota => Nota.NumeroNotaFiscal;
 
@@ -584,7 +582,7 @@ namespace MiteZo.ViewModels
 
         public class DescarteDeMateriaPrimaVM
         {
-            public OrdemDeProducaoPackingDTO.DescarteDeMateriaPrimaPackingDTO Descarte;
+            public OrdemDeProducaoPackingDTO.DescarteDeMateriaPrimaPackingDTO Descarte { get; }
 
             public decimal? DescartePreLimpeza => Descarte.DescartePreLimpeza;
 
@@ -717,10 +715,10 @@ namespace MiteZo.ViewModels
                 }
                 else
                 {
-                    // recuperaOrdem must run first, because carregaOrdem builds every grid from
-                    // the Ordem and Embaladeiras it fetches.
-                    recuperaOrdem();
-                    carregaOrdem();
+                    // carregaOrdem builds every grid from the Ordem and Embaladeiras that
+                    // recuperaOrdem fetches, so it runs only when the fetch succeeded.
+                    if (recuperaOrdem())
+                        carregaOrdem();
                 }
             }
         }
@@ -886,8 +884,8 @@ namespace MiteZo.ViewModels
         {
             try
             {
-                recuperaOrdem();
-                carregaOrdem();
+                if (recuperaOrdem())
+                    carregaOrdem();
             }
             catch (Exception ex)
             {
@@ -936,6 +934,7 @@ namespace MiteZo.ViewModels
                 // find the node.
                 NodeSelecionado = localizaNode(ordem.IdPackingHouse.Value, ordem.DataDeLancamento.Year, ordem.DataDeLancamento.Month);
                 NodeSelecionado.Parent.IsExpanded = true;
+                NodeSelecionado.Parent.Parent.IsExpanded = true;
 
                 OrdensSelecionadas = new List<OrdemDeProducaoVM> { localizaOrdem(ordem.Id) };
             }
@@ -1184,10 +1183,8 @@ namespace MiteZo.ViewModels
                 {
                     throw new Exception("Nenhuma empresa ativa encontrada!");
                 }
-                // With no saved preference the first active company by name is used. The "not
-                // found" check below never fires, because First throws when a preferred id is
-                // missing.
-                var empresa = Preferencias.IdEmpresa == 0 ? empresas.First() : empresas.First(c => c.Id == Preferencias.IdEmpresa);
+                // With no saved preference the first active company by name is used.
+                var empresa = Preferencias.IdEmpresa == 0 ? empresas.First() : empresas.FirstOrDefault(c => c.Id == Preferencias.IdEmpresa);
                 if (empresa == null)
                 {
                     throw new Exception("Cadastro da empresa não encontrado!");
@@ -1283,22 +1280,21 @@ namespace MiteZo.ViewModels
                         }
                     };
 
-                    // These tax and total steps run once for each group, before the group's item
-                    // is added to the note. The final pass therefore covers every item except the
-                    // last.
-                    NotaFiscalDeSaidaBR.CarregaParametrizacaoTributaria(nota);
-                    NotaFiscalDeSaidaBR.CalculaIbsCbs(nota);
-                    NotaFiscalDeSaidaBR.GeraRetencoes(nota);
-                    NotaFiscalDeSaidaBR.CalculaRetencoes(nota);
-                    NotaFiscalDeSaidaBR.GeraTextoRetencoes(nota);
-                    NotaFiscalDeSaidaBR.CalculaValorTotalParaRecebimento(nota);
-                    NotaFiscalDeSaidaBR.RecalculaDuplicatas(nota);
-                    if (nota.NaturezaDeOperacao.IsContabilizavel)
-                    {
-                        NotaFiscalDeSaidaBR.AplicaRegraDeContabilizacao(nota);
-                    }
                     ItemDeNotaFiscalDeSaidaBR.Calcula(item);
                     nota.Itens.Add(item);
+                }
+
+                // The tax and total steps run once, after every item is on the note.
+                NotaFiscalDeSaidaBR.CarregaParametrizacaoTributaria(nota);
+                NotaFiscalDeSaidaBR.CalculaIbsCbs(nota);
+                NotaFiscalDeSaidaBR.GeraRetencoes(nota);
+                NotaFiscalDeSaidaBR.CalculaRetencoes(nota);
+                NotaFiscalDeSaidaBR.GeraTextoRetencoes(nota);
+                NotaFiscalDeSaidaBR.CalculaValorTotalParaRecebimento(nota);
+                NotaFiscalDeSaidaBR.RecalculaDuplicatas(nota);
+                if (nota.NaturezaDeOperacao.IsContabilizavel)
+                {
+                    NotaFiscalDeSaidaBR.AplicaRegraDeContabilizacao(nota);
                 }
 
                 // A single volume line covers all selected pallets. Gross and net weight both take
@@ -1529,10 +1525,8 @@ namespace MiteZo.ViewModels
                     IdOrdemDeProducao = this.Ordem.Id
                 };
 
-                // The dialog's result is not checked. If it is cancelled with NumeroDePallets
-                // still 0, the loop below creates nothing, although an empty list is still posted
-                // to the server.
-                view.EditaParametrosDeCriacaoDeNovosPallets(camposOrigem);
+                if (!view.EditaParametrosDeCriacaoDeNovosPallets(camposOrigem))
+                    return;
 
                 // A missing farm gives variety id 0. The lookup then fails and raises the variety
                 // error.
@@ -1853,19 +1847,20 @@ namespace MiteZo.ViewModels
             }
         }
 
-        private void recuperaOrdem()
+        private bool recuperaOrdem()
         {
             try
             {
                 viewServices.ShowWaitCursor();
-                // Errors are shown here and not rethrown. On failure, Ordem and Embaladeiras keep
-                // their earlier values when carregaOrdem runs.
+                // Errors are shown here and not rethrown; false tells the caller nothing was fetched.
                 Ordem = RestClient.Get<OrdemDeProducaoPackingDTO>("PackingAPI/OrdemDeProducao", OrdemSelecionada.Id);
                 Embaladeiras = RestClient.Get<List<EmbaladeiraDTO>>("PackingAPI/Embaladeiras/ListaEmbaladeiras");
+                return true;
             }
             catch (Exception ex)
             {
                 viewServices.ShowError(ex);
+                return false;
             }
             finally
             {

@@ -1,6 +1,5 @@
 using DataTransfer.DTO;
-using DataTransfer.Filters;
-using IxsaVan.viewModel;
+using GRBase.viewModel;
 using Presentation.Infra.Collections;
 using System;
 using System.Collections.Generic;

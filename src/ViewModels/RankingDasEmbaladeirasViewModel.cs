@@ -166,9 +166,8 @@ namespace MiteZo.ViewModels {
 			try {
 				FiltroDoRankingDasEmbaladeirasDTO.Copia(this.cloneDoFiltro, this.filtro);
 				this.VisibilidadeBotoesDoFiltro = "Collapsed";
-				// Only IdPackingHouse is notified, so a restored date does not reach the binding
-				// through this call.
 				this.notify("IdPackingHouse");
+				this.notify("DataDaProducao");
 			} catch(Exception e) {
 				this.viewServices.ShowError(e);
 			}

@@ -1,11 +1,9 @@
 using DataTransfer.DTO;
-using DataTransfer.Enums;
-using Facilities;
 using Facilities.classes;
 using Facilities.Caches;
-using IxsaVan;
-using IxsaVan.Interfaces;
-using IxsaVan.viewModel;
+using GRBase;
+using GRBase.Interfaces;
+using GRBase.viewModel;
 using MiteZo.Builders;
 using MiteZo.Interfaces;
 using MiteZo.Views;

@@ -5,10 +5,9 @@ namespace MiteZo.ViewModels {
 	using System.Linq;
 	using GRBase;
 	using DataTransfer.DTO;
-	using DataTransfer.Extensao;
 	using GRBase.Interfaces;
 	using GRBase.viewModel;
-	using Infra.Type;
+	using Presentation.Infra.Collections;
 	using WebserviceClients.Rest;
 
 	/// <summary>

@@ -1,6 +1,5 @@
 using DataTransfer.DTO;
-using GR.Presentation.Infra;
-using IxsaVan;
+using GRBase;
 using MiteZo.ViewModels;
 using System;
 using System.Windows;

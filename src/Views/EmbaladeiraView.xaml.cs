@@ -2,7 +2,7 @@ using System.CodeDom.Compiler;
 using System.Windows;
 using System.Windows.Input;
 using DataTransfer.DTO;
-using IxsaVan;
+using GRBase;
 
 namespace MiteZo.Views
 {

@@ -1,5 +1,5 @@
 using DataTransfer.DTO;
-using IxsaVan;
+using GRBase;
 using MiteZo.ViewModels;
 using System.Collections.Generic;
 using System.Windows;

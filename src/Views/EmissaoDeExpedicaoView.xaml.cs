@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;
 using DataTransfer.DTO;
-using IxsaVan;
+using GRBase;
 
 namespace MiteZo.Views
 {

@@ -6,8 +6,8 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using DataTransfer.DTO;
-using IxsaVan;
-using IxsaVan.selecao.Views;
+using GRBase;
+using GRBase.selecao.Views;
 using MiteZo.ViewModels;
 
 namespace MiteZo.Views

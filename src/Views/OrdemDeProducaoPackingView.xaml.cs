@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Windows;
 using DataTransfer.DTO;
 using DataTransfer.Proxy;
-using IxsaVan;
-using IxsaVan.selecao;
+using GRBase;
+using GRBase.selecao;
 using MiteZo.Interfaces;
 using MiteZo.ViewModels;
 

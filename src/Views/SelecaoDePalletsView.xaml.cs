@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using DataTransfer.DTO;
-using IxsaVan;
+using GRBase;
 using MiteZo.ViewModels;
 
 namespace MiteZo.Views
@@ -74,10 +74,12 @@ namespace MiteZo.Views
 
         private void gridItensParaSelecao_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            // When no row is selected, this list holds a single null.
+            // With no row selected, nothing is moved.
+            if (!(gridItensParaSelecao.SelectedItem is PalletDaProducaoPackingDTO pallet))
+                return;
             List<PalletDaProducaoPackingDTO> itens = new()
             {
-                gridItensParaSelecao.SelectedItem as PalletDaProducaoPackingDTO
+                pallet
             };
             
             ViewModel.IncluiItensNaSelecao(itens);
@@ -85,9 +87,11 @@ namespace MiteZo.Views
 
         private void gridItensSelecionados_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
+            if (!(gridItensSelecionados.SelectedItem is PalletDaProducaoPackingDTO pallet))
+                return;
             List<PalletDaProducaoPackingDTO> itens = new()
             {
-                gridItensSelecionados.SelectedItem as PalletDaProducaoPackingDTO
+                pallet
             };
             
             ViewModel.RemoveItensDaSelecao(itens);
@@ -103,9 +107,9 @@ namespace MiteZo.Views
 
         private void btOk_OnClick(object sender, RoutedEventArgs e)
         {
-            // Setting DialogResult closes the window even when it is false. The caller then gets
-            // null instead of the selection.
-            DialogResult = ViewModel.AplicaSelecao();
+            // A refused selection keeps the picker open.
+            if (ViewModel.AplicaSelecao())
+                DialogResult = true;
         }
     }
 }
