@@ -562,6 +562,7 @@ namespace PackingApi
                 Empresa = Cadastros.Empresas.FirstOrDefault(e => e.Id == packingHouse?.IdEmpresa),
                 NomeDoCliente = Cadastros.ClientesFornecedores.FirstOrDefault(c => c.Id == ordem.IdCliente)?.Nome ?? ordem.NomeDoCliente,
                 NomeDoArmazemDeDestino = expedicao.NomeDoArmazemDeDestino,
+                EnderecoDoArmazemDeDestino = Cadastros.LocaisDeArmazenagem.FirstOrDefault(l => l.Id == expedicao.IdArmazemDeDestino)?.Endereco,
                 Itens = itens,
                 Sumario = new NotaDeRemessaDeUvaDTO.SumarioDTO { NumeroDeCaixas = itens.Sum(i => i.NumeroDeCaixas), Volume = itens.Sum(i => i.Volume) }
             };

@@ -96,7 +96,7 @@ api.MapGet("FichasTecnicas", () => json(dados.Fichas()));
 api.MapGet("FichasTecnicas/ListaFichasTecnicas", () => json(dados.Fichas()));
 api.MapGet("FichasTecnicas/Ficha/{id}", (int id) => json(dados.Ficha(id)));
 api.MapGet("FichaTecnica/{id}", (int id) => json(dados.Ficha(id)));
-api.MapGet("FichasTecnicas/FichaPelaDescricao/{descricao}", (string descricao) => json(dados.FichaPelaDescricao(descricao)));
+api.MapGet("FichasTecnicas/FichaPelaDescricao/{descricao}", (string descricao) => json(dados.FichaPelaDescricao(Uri.UnescapeDataString(descricao))));
 api.MapGet("FichasTecnicas/FichasDaOrdem/{idOrdem}", (int idOrdem) => json(dados.FichasDaOrdem(idOrdem)));
 foreach (var rota in new[] { "FichasTecnicas/SalvaFicha", "FichasTecnicas/SalvaFichaTecnica", "FichaTecnica/SalvaFichaTecnica" })
 {

@@ -68,6 +68,7 @@ namespace DataTransfer.DTO
     {
         public int Id { get; set; }
         public string Nome { get; set; }
+        public string Endereco { get; set; }
         public bool ArmazenaGraos { get; set; }
         public bool ArmazenaEmbalagens { get; set; }
     }
