@@ -33,8 +33,10 @@ namespace MiteZo.ViewModels {
 
 		public void IncluirNota(Func<NotaFiscalDeSaidaDTO, bool> editaNota) {
 			var novaNota = new NotaFiscalDeSaidaDTO();
-			// The editor result is ignored and the new invoice is not added to Notas.
-			editaNota(novaNota);
+			// An invoice the editor saved joins the grid.
+			if(editaNota(novaNota)) {
+				this.NotasVM.AddItem(new NotaVM(novaNota));
+			}
 		}
 
 		private void carregaNotas() {

@@ -165,10 +165,13 @@ public class OrdemDeProducaoPackingViewModel : VmBase
             // on the next read of Fichas.
             fichas = null;
             // Writes the backing ids directly, so none of the sheet setters run here: no service
-            // call, no item reload and no notification for the sheet ids.
+            // call and no item reload; the sheet choices are notified so the combos show them cleared.
             ordem.IdFichaTecnica1 = null;
             ordem.IdFichaTecnica2 = null;
             ordem.IdFichaTecnica3 = null;
+            Notify(nameof(IdFichaTecnica1));
+            Notify(nameof(IdFichaTecnica2));
+            Notify(nameof(IdFichaTecnica3));
             Notify(nameof(NomeDoProduto));
             Notify(nameof(IdProduto));
         }

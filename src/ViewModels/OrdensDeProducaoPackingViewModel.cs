@@ -1854,6 +1854,10 @@ namespace MiteZo.ViewModels
                 viewServices.ShowWaitCursor();
                 // Errors are shown here and not rethrown; false tells the caller nothing was fetched.
                 Ordem = RestClient.Get<OrdemDeProducaoPackingDTO>("PackingAPI/OrdemDeProducao", OrdemSelecionada.Id);
+                if (Ordem == null)
+                {
+                    throw new Exception("Ordem não encontrada!");
+                }
                 Embaladeiras = RestClient.Get<List<EmbaladeiraDTO>>("PackingAPI/Embaladeiras/ListaEmbaladeiras");
                 return true;
             }

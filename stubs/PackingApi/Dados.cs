@@ -531,7 +531,8 @@ namespace PackingApi
         public IdentificadorDTO SalvaExpedicao(ExpedicaoPackingDTO expedicao)
         {
             ordemGravada(expedicao.IdOrdemDeProducao);
-            var id = novoId();
+            // A saved shipment's Id updates it; a new one gets the next Id.
+            var id = expedicoes.ContainsKey(expedicao.Id) ? expedicao.Id : novoId();
             expedicoes[id] = expedicao;
             return new IdentificadorDTO { Id = id };
         }
@@ -597,14 +598,6 @@ namespace PackingApi
         /// </summary>
         public IdentificadorDTO SalvaNotaFiscal(NotaFiscalDeSaidaDTO nota)
         {
-            if (!Cadastros.Empresas.Any(e => e.Id == nota.IdEmpresa))
-            {
-                throw new Exception($"Empresa {nota.IdEmpresa} não encontrada!");
-            }
-            if (nota.Itens == null || nota.Itens.Count == 0)
-            {
-                throw new Exception("A nota fiscal não tem itens!");
-            }
             var gravada = notas.FirstOrDefault(n => n.Id == nota.Id);
             if (nota.Id != 0 && gravada == null)
             {

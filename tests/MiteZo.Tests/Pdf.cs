@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using iTextSharp.text.pdf;
@@ -8,6 +10,18 @@ namespace MiteZo.Tests
     /// <summary>Reads back the text a PDF shows: the strings of its pages' text operators.</summary>
     static class Pdf
     {
+        /// <summary>
+        /// The text of the PDF that the action writes to the temp folder (FileWriter), the viewer's
+        /// messages answered.
+        /// </summary>
+        public static string Gerado(Action acao)
+        {
+            var antes = Directory.GetFiles(Path.GetTempPath(), "*.pdf");
+            Dialogos.Responde(acao);
+            var novo = Directory.GetFiles(Path.GetTempPath(), "*.pdf").Except(antes).Single();
+            return Texto(new MemoryStream(File.ReadAllBytes(novo)));
+        }
+
         public static string Texto(MemoryStream pdf)
         {
             var reader = new PdfReader(pdf.ToArray());

@@ -32,7 +32,7 @@ namespace DataTransfer.DTO
         public decimal ValorCbs { get; set; }
         public decimal ValorTotalParaRecebimento { get; set; }
         public string TextoDasRetencoes { get; set; }
-        public List<ItemDTO> Itens { get; set; }
+        public List<ItemDTO> Itens { get; set; } = new List<ItemDTO>();
         public List<RetencaoDTO> Retencoes { get; set; }
         public List<VolumeDTO> Volumes { get; set; } = new List<VolumeDTO>();
         public List<DuplicataDTO> Duplicatas { get; set; } = new List<DuplicataDTO>();
