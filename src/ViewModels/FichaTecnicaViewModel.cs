@@ -66,6 +66,17 @@ namespace MiteZo.ViewModels
                 Notify(() => Descricao);
             }
         }
+
+        public decimal PesoLiquido
+        {
+            get => Ficha.PesoLiquido;
+            set
+            {
+                if (Ficha.PesoLiquido == value) return;
+                Ficha.PesoLiquido = value;
+                Notify(() => PesoLiquido);
+            }
+        }
         
         public int IdProdutoFicha
         {

@@ -77,12 +77,14 @@ namespace MiteZo.Tests
             {
                 e.IdProduto = 3;
                 e.Descricao = descricao;
+                e.PesoLiquido = 9;
                 e.AdicionaItens(oferecidos => oferecidos.Where(i => i.Id == 6).ToList());
                 e.Itens.Single().Quantidade = 2;
             }));
 
             var linha = Assert.Single(cadastro.FichasVM, f => f.Descricao == descricao);
             Assert.Equal("Uva Arra 15 embalada", linha.Produto);
+            Assert.Equal(9, ficha(linha.Id).PesoLiquido);
             Assert.Equal((6, 2m), ficha(linha.Id).Itens.Select(i => (i.IdItemDeEstoque, i.Quantidade)).Single());
             Assert.Empty(tela.Mensagens);
         }
