@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using DataTransfer.DTO;
 using GRBase;
-using GRBase.Interfaces;
 using GRBase.Views;
 using MiteZo.ViewModels;
 using MiteZo.Views;

@@ -1,5 +1,4 @@
 using DataTransfer.DTO;
-using Facilities.Caches;
 using Facilities.classes;
 using GRBase.Interfaces;
 using GRBase.viewModel;

@@ -1,6 +1,5 @@
 using DataTransfer.DTO;
 using static Facilities.Caches.Cache;
-using Facilities.classes;
 using GRBase.Interfaces;
 using GRBase.viewModel;
 using Infra.TypeExtension;

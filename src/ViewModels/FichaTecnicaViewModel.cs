@@ -1,7 +1,6 @@
 #region Includes
 
 using DataTransfer.DTO;
-using Facilities.Caches;
 using GRBase;
 using GRBase.Interfaces;
 using Presentation.Infra.Collections;
@@ -9,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using WebserviceClients.Rest;
-using static WebserviceClients.Rest.RestClient;
 using static Facilities.Caches.Cache;
 
 #endregion

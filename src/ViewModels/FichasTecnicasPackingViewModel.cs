@@ -2,7 +2,6 @@ namespace MiteZo.ViewModels {
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
-	using GRBase;
 	using DataTransfer.DTO;
 	using Facilities.classes;
 	using GRBase.Interfaces;

@@ -1,7 +1,6 @@
 #region Includes
 
 using DataTransfer.DTO;
-using Facilities.Caches;
 using GRBase;
 using GRBase.Interfaces;
 using Presentation.Infra.Collections;

@@ -4,7 +4,6 @@ using Presentation.Infra.Collections;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using WebserviceClients.Rest;
 
 namespace MiteZo.ViewModels
 {

@@ -3,12 +3,10 @@ namespace MiteZo.ViewModels {
 	using System.Collections.Generic;
 	using System.ComponentModel;
 	using System.Linq;
-	using GRBase;
 	using DataTransfer.DTO;
 	using GRBase.Interfaces;
 	using GRBase.viewModel;
 	using Presentation.Infra.Collections;
-	using WebserviceClients.Rest;
 
 	/// <summary>
 	/// Moves pallets between an available list and a selected list; a pallet lives in exactly one

@@ -1,5 +1,4 @@
 using DataTransfer.DTO;
-using GRBase;
 using MiteZo.ViewModels;
 using System;
 using System.Windows;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using DataTransfer.DTO;
 using DataTransfer.Proxy;
-using GRBase;
 using GRBase.selecao;
 using MiteZo.Interfaces;
 using MiteZo.ViewModels;
