@@ -90,13 +90,14 @@ namespace GRBase.viewModel
             }
         }
 
-        /// <summary>Clears the property's errors and tells the view, which then stops showing them.</summary>
+        /// <summary>
+        /// Clears the property's errors and tells the view, which then stops showing them (also
+        /// after errors.Clear(), which tells nobody).
+        /// </summary>
         protected void RemoveErrors(string propriedade)
         {
-            if (errors.Remove(propriedade))
-            {
-                RaiseErrorsChanged(propriedade);
-            }
+            errors.Remove(propriedade);
+            RaiseErrorsChanged(propriedade);
         }
 
         protected void RemoveErrors<T>(Expression<Func<T>> propriedade)
