@@ -208,6 +208,11 @@ namespace MiteZo.Tests
             Assert.Equal(salvo, Login.GetPreferencia("FiltroDoRankingDasEmbaladeiras"));
             vm.DataDaProducao = DateTime.Today.AddYears(-40).ToString("dd/MM/yyyy");
             Assert.Null(vm.GetErrors(nameof(vm.DataDaProducao)));
+            foreach (var textoInvalido in new[] { "", "31/02/2026" })
+            {
+                vm.DataDaProducao = textoInvalido;
+                Assert.Equal(new[] { "Data não informada" }, vm.GetErrors(nameof(vm.DataDaProducao)));
+            }
         }
     }
 }
