@@ -22,17 +22,14 @@ namespace Xceed.Wpf.Toolkit
             set => SetValue(DropDownContentProperty, value);
         }
 
-        public bool IsOpen
-        {
-            get => popup.IsOpen;
-            set => popup.IsOpen = value;
-        }
-
         protected override void OnClick()
         {
             base.OnClick();
-            popup.PlacementTarget = this;
-            popup.Child = new Border { Child = DropDownContent as UIElement, Background = System.Windows.Media.Brushes.White };
+            if (popup.Child == null)
+            {
+                popup.PlacementTarget = this;
+                popup.Child = new Border { Child = DropDownContent as UIElement, Background = System.Windows.Media.Brushes.White };
+            }
             popup.IsOpen = true;
         }
     }
