@@ -44,11 +44,7 @@ namespace Presentation.Infra.Collections
         {
             propriedadeOrdenada = propriedade;
             this.direcao = direcao;
-            var ordenados = direcao == ListSortDirection.Ascending
-                ? todos.OrderBy(i => Propriedades.Valor(i, propriedade)).ToList()
-                : todos.OrderByDescending(i => Propriedades.Valor(i, propriedade)).ToList();
-            todos.Clear();
-            todos.AddRange(ordenados);
+            Propriedades.Ordena(todos, propriedade, direcao);
             mostra();
         }
 

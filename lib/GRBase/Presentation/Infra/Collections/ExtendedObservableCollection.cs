@@ -48,11 +48,7 @@ namespace Presentation.Infra.Collections
                 ? ListSortDirection.Descending
                 : ListSortDirection.Ascending;
             propriedadeOrdenada = propriedade;
-            var ordenados = SortDirection == ListSortDirection.Ascending
-                ? todos.OrderBy(i => Propriedades.Valor(i, propriedade)).ToList()
-                : todos.OrderByDescending(i => Propriedades.Valor(i, propriedade)).ToList();
-            todos.Clear();
-            todos.AddRange(ordenados);
+            Propriedades.Ordena(todos, propriedade, SortDirection);
             mostra();
         }
 

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 
@@ -15,6 +17,16 @@ namespace Presentation.Infra.Collections
                 item = item?.GetType().GetProperty(nome)?.GetValue(item);
             }
             return item;
+        }
+
+        /// <summary>Reorders the list in place by the value at the property path.</summary>
+        public static void Ordena<T>(List<T> itens, string caminho, ListSortDirection direcao)
+        {
+            var ordenados = direcao == ListSortDirection.Ascending
+                ? itens.OrderBy(i => Valor(i, caminho)).ToList()
+                : itens.OrderByDescending(i => Valor(i, caminho)).ToList();
+            itens.Clear();
+            itens.AddRange(ordenados);
         }
 
         /// <summary>True when the text of any public text, number or date property contains the search text, ignoring case.</summary>
