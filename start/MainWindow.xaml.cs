@@ -1,7 +1,12 @@
+using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
+using DataTransfer.DTO;
+using GRBase;
 using MiteZo.UserControls;
+using WebserviceClients.Rest;
 
 namespace MiteZo.Start
 {
@@ -21,11 +26,26 @@ namespace MiteZo.Start
             adiciona("Cadastro de fichas técnicas", new CadastroDeFichasTecnicasUserControl(janela));
             adiciona("Ficha técnica da ordem", new FichaTecnicaDaOrdemUserControl());
             adiciona("Embaladeiras", new EmbaladeirasUserControl(janela));
-            adiciona("Estoque de embalagens", new EstoqueDeEmbalagensUserControl());
+            adiciona("Estoque de embalagens", estoqueDeEmbalagens());
             adiciona("Ranking das embaladeiras", new RankingDasEmbaladeirasUserControl());
             adiciona("Expedição", new ExpedicaoUserControl());
             adiciona("Confirmação de entrega", new ConfirmacaoDeEntregaUserControl());
             adiciona("Emissão de notas", new EmissaoDeNotaPackingUserControl());
+        }
+
+        // The shell hands this screen the packers list.
+        private static EstoqueDeEmbalagensUserControl estoqueDeEmbalagens()
+        {
+            var tela = new EstoqueDeEmbalagensUserControl();
+            try
+            {
+                tela.ViewModel.Embaladeiras = RestClient.Get<List<EmbaladeiraDTO>>("PackingAPI/Embaladeiras/ListaEmbaladeiras");
+            }
+            catch (Exception e)
+            {
+                new ViewServices().ShowError(e);
+            }
+            return tela;
         }
 
         private void adiciona(string titulo, UIElement tela)

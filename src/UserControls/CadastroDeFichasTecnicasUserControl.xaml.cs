@@ -85,10 +85,12 @@ namespace MiteZo.UserControls
         
         private void miExportarParaExcel_OnClick(object sender, RoutedEventArgs e)
         {
+            ExportacaoDeGrid.ParaExcel(gridFichas, "Cadastro de Fichas Técnicas", viewModel.TextToSearch, viewServices);
         }
 
         private void miExportarParaPdf_OnClick(object sender, RoutedEventArgs e)
         {
+            ExportacaoDeGrid.ParaPdf(gridFichas, "Cadastro de Fichas Técnicas", viewModel.TextToSearch, viewServices);
         }
 
         private void btAtualizar_OnClick(object sender, RoutedEventArgs e)

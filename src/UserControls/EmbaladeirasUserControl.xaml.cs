@@ -93,12 +93,12 @@ namespace MiteZo.UserControls
 
         private void miExportarParaExcel_OnClick(object sender, RoutedEventArgs e)
         {
-
+            ExportacaoDeGrid.ParaExcel(gridEmbaladeiras, "Embaladeiras", viewModel.TextToSearch, viewServices);
         }
 
         private void miExportarParaPdf_OnClick(object sender, RoutedEventArgs e)
         {
-
+            ExportacaoDeGrid.ParaPdf(gridEmbaladeiras, "Embaladeiras", viewModel.TextToSearch, viewServices);
         }
 
         private void btAtualizar_OnClick(object sender, RoutedEventArgs e)

@@ -78,9 +78,11 @@ namespace MiteZo.UserControls
 
         private void miExportarParaExcel_OnClick(object sender, RoutedEventArgs e)
         {
+            ExportacaoDeGrid.ParaExcel(gridFichas, "Fichas Técnicas", packingViewModel.TextToSearch, viewServices);
         }
         private void miExportarParaPdf_OnClick(object sender, RoutedEventArgs e)
         {
+            ExportacaoDeGrid.ParaPdf(gridFichas, "Fichas Técnicas", packingViewModel.TextToSearch, viewServices);
         }
         private void btAtualizar_OnClick(object sender, RoutedEventArgs e)
         {

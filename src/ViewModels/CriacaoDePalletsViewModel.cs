@@ -101,9 +101,13 @@ namespace MiteZo.ViewModels
         private void validaNumeroDePallets()
         {
             RemoveErrors("NumeroDePallets");
-            // Null and zero pass, because a comparison with null is false; only negative counts
-            // are rejected.
-            if (NumeroDePallets < 0)
+            // An empty count is refused; zero passes and creates no pallet.
+            if (NumeroDePallets == null)
+            {
+                AddError("NumeroDePallets", "Informação obrigatória");
+                RaiseErrorsChanged("NumeroDePallets");
+            }
+            else if (NumeroDePallets < 0)
             {
                 AddError("NumeroDePallets", "O número de pallets não pode ser negativo");
                 RaiseErrorsChanged("NumeroDePallets");

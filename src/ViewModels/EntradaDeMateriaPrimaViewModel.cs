@@ -74,11 +74,10 @@ namespace MiteZo.ViewModels
         }
         private void valida()
         {
-            // A null value compares false here, so an empty field passes this check and is saved
-            // as is.
-            if (NumeroDeContentores <= 0)
+            // An empty field is refused as a value not above 0.
+            if (!(NumeroDeContentores > 0))
                 throw new Exception("O número de contentores deve ser maior que 0");
-            if (PesoMedioPorContentor <= 0)
+            if (!(PesoMedioPorContentor > 0))
                 throw new Exception("O peso médio por contentor deve ser maior que 0");
         }
     }

@@ -58,8 +58,9 @@ namespace MiteZo.ViewModels
             {
                 FichaTecnicaPackingDTO nova = new FichaTecnicaPackingDTO();
                 // The false argument is handed to the editor with a blank sheet; errors it throws
-                // are shown here rather than passed on.
-                editaFicha(nova, false);
+                // are shown here rather than passed on. A saved sheet becomes the one shown.
+                if (editaFicha(nova, false))
+                    Ficha = nova;
             }
             catch (Exception e)
             {

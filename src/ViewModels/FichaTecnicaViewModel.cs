@@ -186,6 +186,19 @@ namespace MiteZo.ViewModels
 
         }
 
+        public void RemoveItem(ItemVM itemVM)
+        {
+            try
+            {
+                Ficha.Itens.Remove(itemVM.Item);
+                Itens.RemoveItem(itemVM);
+            }
+            catch (Exception ex)
+            {
+                viewServices.ShowError(ex);
+            }
+        }
+
         #endregion
 
         #region Privados

@@ -615,7 +615,7 @@ namespace MiteZo.ViewModels
         /// </summary>
         public string VisibilidadeListaDeOrdens => ordens != null && ordens.Ordens.Any() ? nameof(Visibility.Visible) : nameof(Visibility.Collapsed);
 
-        public string VisibilidadeDetalhes => OrdemSelecionada != null ? nameof(Visibility.Visible) : nameof(Visibility.Collapsed);
+        public string VisibilidadeDetalhes => OrdemSelecionada != null && Ordem != null ? nameof(Visibility.Visible) : nameof(Visibility.Collapsed);
         public bool IsFichaTecnica1Visivel => FichaTecnica1VM != null && FichaTecnica1VM.Any();
         public bool IsFichaTecnica2Visivel => FichaTecnica2VM != null && FichaTecnica2VM.Any();
         public bool IsFichaTecnica3Visivel => FichaTecnica3VM != null && FichaTecnica3VM.Any();
@@ -982,6 +982,7 @@ namespace MiteZo.ViewModels
                 // the tree node is located again from the saved values.
                 NodeSelecionado = localizaNode(ordem.IdPackingHouse.Value, ordem.DataDeLancamento.Year, ordem.DataDeLancamento.Month);
                 NodeSelecionado.Parent.IsExpanded = true;
+                NodeSelecionado.Parent.Parent.IsExpanded = true;
 
                 OrdensSelecionadas = new List<OrdemDeProducaoVM> { localizaOrdem(ordem.Id) };
 
@@ -1620,6 +1621,7 @@ namespace MiteZo.ViewModels
                     selecionado.Pallet.Caixas = 0;
                     selecionado.Pallet.Volume = 0;
                     selecionado.NotifyAll();
+                    selecionado.Grupo.Pallets.Last().NotifyAll();
                 }
             }
             catch (Exception ex)
@@ -1665,6 +1667,7 @@ namespace MiteZo.ViewModels
                 // Values are copied into the existing pallet DTO, so the group list and the order
                 // keep the same instance.
                 palletVM.Atualiza(pallet);
+                palletVM.Grupo.Pallets.Last().NotifyAll();
             }
             catch (Exception ex)
             {
@@ -1772,6 +1775,7 @@ namespace MiteZo.ViewModels
                     // reference works in both.
                     Ordem.RegistroDaProducao.Remove(selecionado.Pallet);
                     selecionado.Grupo.Pallets.RemoveItem(selecionado);
+                    selecionado.Grupo.Pallets.Last().NotifyAll();
                 }
             }
             catch (Exception ex)
@@ -1861,6 +1865,9 @@ namespace MiteZo.ViewModels
             }
             catch (Exception ex)
             {
+                // The details panel then shows no order, so nothing acts on the previous one.
+                Ordem = null;
+                Notify(nameof(VisibilidadeDetalhes));
                 viewServices.ShowError(ex);
                 return false;
             }

@@ -207,14 +207,17 @@ namespace MiteZo.ViewModels {
 
 		private void carregaRanking() {
 			try {
-				this.Embaladeiras = new EmbaladeiraVM[this.ranking.Embaladeiras.Count];
-				this.Rotulos = new string[this.ranking.Embaladeiras.Count];
+				var embaladeiras = new EmbaladeiraVM[this.ranking.Embaladeiras.Count];
+				var rotulos = new string[this.ranking.Embaladeiras.Count];
 				for(int i = 0; i < this.ranking.Embaladeiras.Count; i++) {
-					this.Embaladeiras[i] = new EmbaladeiraVM(this.ranking.Embaladeiras[i]);
+					embaladeiras[i] = new EmbaladeiraVM(this.ranking.Embaladeiras[i]);
 					// Only the first ten packers (indices 0 to 9) get "Id - Nome" labels; the rest
 					// show just the Id to keep the axis readable.
-					this.Rotulos[i] = i <= 9 ? $"{this.ranking.Embaladeiras[i].Id} - {this.ranking.Embaladeiras[i].Nome}" : $"{this.ranking.Embaladeiras[i].Id}";
+					rotulos[i] = i <= 9 ? $"{this.ranking.Embaladeiras[i].Id} - {this.ranking.Embaladeiras[i].Nome}" : $"{this.ranking.Embaladeiras[i].Id}";
 				}
+				// Assigned once filled, so the bars built at the change see the values.
+				this.Embaladeiras = embaladeiras;
+				this.Rotulos = rotulos;
 			} catch(Exception e) {
 				this.viewServices.ShowError(e);
 			}

@@ -69,7 +69,8 @@ namespace MiteZo.Views
 
         private void btExcluirProdutoFicha_Click(object send, RoutedEventArgs e)
         {
-
+            if (gridItensDaFicha.SelectedItem is FichaTecnicaViewModel.ItemVM item)
+                viewModel.RemoveItem(item);
         }
     }
 }

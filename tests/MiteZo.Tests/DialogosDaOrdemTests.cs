@@ -244,6 +244,7 @@ namespace MiteZo.Tests
         public void EntradaNaoPositivaERecusada()
         {
             var entrada = new EntradaDeMateriaPrimaViewModel(new EntradaDeMateriaPrimaPackingDTO()) { NumeroDeContentores = 0, PesoMedioPorContentor = 10 };
+            var vazia = new EntradaDeMateriaPrimaViewModel(new EntradaDeMateriaPrimaPackingDTO());
             var resultados = new List<bool>();
 
             var mensagens = Dialogos.Responde(() =>
@@ -252,10 +253,15 @@ namespace MiteZo.Tests
                 entrada.NumeroDeContentores = 2;
                 entrada.PesoMedioPorContentor = -1;
                 resultados.Add(entrada.Salva());
+                resultados.Add(vazia.Salva());
+                vazia.NumeroDeContentores = 2;
+                resultados.Add(vazia.Salva());
             });
 
-            Assert.Equal(new[] { false, false }, resultados);
-            Assert.Equal(new[] { "O número de contentores deve ser maior que 0", "O peso médio por contentor deve ser maior que 0" }, mensagens);
+            Assert.Equal(new[] { false, false, false, false }, resultados);
+            var contentores = "O número de contentores deve ser maior que 0";
+            var peso = "O peso médio por contentor deve ser maior que 0";
+            Assert.Equal(new[] { contentores, peso, contentores, peso }, mensagens);
         }
 
         [Fact]
@@ -278,6 +284,11 @@ namespace MiteZo.Tests
             var tela = new TelaDeOrdens();
             var ficha = criaFicha();
             var ordens = abreOrdem(tela, ficha);
+
+            CriacaoDePalletsViewModel vazio = null;
+            tela.AoCriarPallets = p => (vazio = new CriacaoDePalletsViewModel(new ViewServices(), p) { IdFichaTecnica = ficha.Id, NumeroDePallets = null }).Salva();
+            Assert.Empty(Dialogos.Responde(ordens.CriaPallets));
+            Assert.Equal(new[] { "Informação obrigatória" }, vazio.GetErrors(nameof(vazio.NumeroDePallets)).Cast<string>());
 
             var pallets = criaPallets(ordens, tela, ficha, 3);
 

@@ -65,6 +65,10 @@ namespace MiteZo.Tests
             Assert.Equal(new[] { "A " + chave, "B " + chave }, vm.EmbaladeirasVM.Select(e => e.Nome));
             vm.Ordena("Nome");
             Assert.Equal(new[] { "B " + chave, "A " + chave }, vm.EmbaladeirasVM.Select(e => e.Nome));
+
+            // A reload keeps to the search the list still holds.
+            vm.Atualiza();
+            Assert.Equal(new[] { "A " + chave, "B " + chave }, vm.EmbaladeirasVM.Select(e => e.Nome).OrderBy(n => n));
         }
 
         [Fact]

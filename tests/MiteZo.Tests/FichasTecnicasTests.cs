@@ -132,6 +132,18 @@ namespace MiteZo.Tests
             lista.AlteraFicha(editorPacking(e => e.RemoveItem(e.ItensVM.Single(i => i.Id == 4))));
 
             Assert.Equal(new[] { 5 }, ficha(id).Itens.Select(i => i.IdItemDeEstoque));
+
+            // FichaTecnicaView's Excluir Produto, on the selected line.
+            var outra = gravaFicha(nova());
+            var cadastro = new CadastroDeFichasTecnicasViewModel(tela);
+            cadastro.Atualiza();
+            cadastro.FichasSelecionadas = cadastro.FichasVM.Where(f => f.Id == outra).ToList();
+            cadastro.AlteraFicha(editorFicha(e =>
+            {
+                e.RemoveItem(e.Itens.Single(i => i.Id == 5));
+                Assert.Equal(new[] { 4 }, e.Itens.Select(i => i.Id));
+            }));
+            Assert.Equal(new[] { 4 }, ficha(outra).Itens.Select(i => i.IdItemDeEstoque));
             Assert.Empty(tela.Mensagens);
         }
 
@@ -158,7 +170,11 @@ namespace MiteZo.Tests
         public void CriaFichaPelaFichaTecnicaDaOrdem()
         {
             var descricao = nova();
-            new FichaTecnicaDaOrdemViewModel(tela).IncluiNovaFicha((f, isModoConsulta) => editorPacking(e => preenche(e, descricao), isModoConsulta)(f));
+            var vm = new FichaTecnicaDaOrdemViewModel(tela);
+            vm.IncluiNovaFicha((f, isModoConsulta) => editorPacking(e => preenche(e, descricao), isModoConsulta)(f));
+
+            Assert.Equal(descricao, vm.Ficha.Descricao);
+            Assert.Equal(new[] { 4, 5 }, vm.ItensVM.Select(i => i.Item.ItemDeEstoque.Id).OrderBy(i => i));
 
             var gravada = RestClient.Get<FichaTecnicaPackingDTO>("PackingAPI/FichasTecnicas/FichaPelaDescricao", descricao);
             Assert.Equal(2, gravada.Produto.Id);

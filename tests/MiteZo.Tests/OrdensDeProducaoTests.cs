@@ -85,6 +85,15 @@ namespace MiteZo.Tests
             pallet.IsSelecionado = false;
         }
 
+        // Whether the pallet group's TOTAL row tells the screen of a change while the action runs.
+        private static bool totalAvisado(VM.PalletProduzidoVM pallet, Action acao)
+        {
+            var avisado = false;
+            pallet.Grupo.Pallets.Last().PropertyChanged += (s, e) => avisado = true;
+            acao();
+            return avisado;
+        }
+
         private static OrdemDeProducaoPackingDTO ordemNoServidor(int id) => RestClient.Get<OrdemDeProducaoPackingDTO>("PackingAPI/OrdemDeProducao", id);
 
         [Fact]
@@ -162,11 +171,11 @@ namespace MiteZo.Tests
         {
             var id = novaOrdem(new DateTime(2034, 3, 1));
             var linha = vm.OrdemSelecionada;
-            vm.OrdensSelecionadas = null;
             RestClient.Post("PackingAPI/ExcluiOrdensDeProducao", new int?[] { id });
 
             Assert.Equal(new[] { "Ordem não encontrada!" }, Dialogos.Responde(() => vm.OrdensSelecionadas = new List<VM.OrdemDeProducaoVM> { linha }));
             Assert.Null(vm.Ordem);
+            Assert.Equal(nameof(System.Windows.Visibility.Collapsed), vm.VisibilidadeDetalhes);
         }
 
         [Fact]
@@ -181,6 +190,7 @@ namespace MiteZo.Tests
             Assert.Empty(Dialogos.Responde(vm.AlteraOrdem));
 
             Assert.Equal("02/2033", vm.NodeSelecionado.Texto);
+            Assert.True(vm.NodeSelecionado.Parent.IsExpanded && vm.NodeSelecionado.Parent.Parent.IsExpanded);
             Assert.Equal(id, vm.OrdemSelecionada.Id);
             Assert.Equal("Fresh Fruit Imports B.V.", vm.CabecalhoVM.Cliente);
             Assert.Equal(new DateTime(2033, 2, 15), ordemNoServidor(id).DataDeLancamento);
@@ -281,7 +291,7 @@ namespace MiteZo.Tests
             novaOrdem(new DateTime(2033, 8, 1));
             var pallet = criaPallets(1).Single();
 
-            bipa(pallet, embaladeira.Id, 3);
+            Assert.True(totalAvisado(pallet, () => bipa(pallet, embaladeira.Id, 3)));
 
             Assert.Equal(3, pallet.Caixas);
             Assert.Equal(13.5m, pallet.Volume);
@@ -299,7 +309,9 @@ namespace MiteZo.Tests
             bipa(pallet, embaladeira.Id, 4);
             pallet.IsSelecionado = true;
 
-            Assert.Equal(new[] { "Confirma a remoção das caixas dos pallets selecionados?" }, Dialogos.Responde(vm.RemoveCaixasDosPallets));
+            List<string> mensagens = null;
+            Assert.True(totalAvisado(pallet, () => mensagens = Dialogos.Responde(vm.RemoveCaixasDosPallets)));
+            Assert.Equal(new[] { "Confirma a remoção das caixas dos pallets selecionados?" }, mensagens);
 
             Assert.Equal(0, pallet.Caixas);
             Assert.Equal(0, pallet.Grupo.Pallets.Last().Caixas);
@@ -315,7 +327,9 @@ namespace MiteZo.Tests
             bipa(novos[0], embaladeira.Id, 2);
             novos[0].IsSelecionado = true;
 
-            Assert.Equal(new[] { "Confirma a exclusão dos pallets selecionados?" }, Dialogos.Responde(vm.ExcluiPallets));
+            List<string> mensagens = null;
+            Assert.True(totalAvisado(novos[1], () => mensagens = Dialogos.Responde(vm.ExcluiPallets)));
+            Assert.Equal(new[] { "Confirma a exclusão dos pallets selecionados?" }, mensagens);
 
             Assert.Equal(new[] { novos[1] }, pallets());
             Assert.Equal(0, novos[1].Grupo.Pallets.Last().Caixas);

@@ -62,7 +62,11 @@ namespace Presentation.Infra.Collections
         protected override void InsertItem(int index, T item)
         {
             todos.Insert(index < Count ? todos.IndexOf(this[index]) : todos.Count, item);
-            base.InsertItem(index, item);
+            // An item the current search leaves out is kept, and shown when the search takes it in.
+            if (Propriedades.Contem(item, textoDaBusca))
+            {
+                base.InsertItem(index, item);
+            }
         }
 
         protected override void RemoveItem(int index)
