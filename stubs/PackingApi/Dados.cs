@@ -1,7 +1,6 @@
 // Stand-in for the program's server: the data it holds in memory and the work each call does.
 // Master data comes from seed.json; everything else starts empty and is created through the calls.
 // A refusal is an Exception whose message Program.cs sends back to the client.
-using System.Globalization;
 using DataTransfer.DTO;
 using Domain.entity;
 using Newtonsoft.Json;
@@ -485,47 +484,6 @@ namespace PackingApi
             };
         }
 
-        /// <summary>
-        /// Per packer and day: kg scanned, the daily target and the kg above it, and the bonus for
-        /// those kg (META_DIARIA_EMBALADEIRA_KG and PREMIO_POR_KG_EMBALADEIRA), with totals per packer.
-        /// </summary>
-        public ProducaoPorEmbaladeiraDTO ProducaoPorEmbaladeira(FiltroDaProducaoPorEmbaladeiraDTO filtro)
-        {
-            var meta = parametro("META_DIARIA_EMBALADEIRA_KG");
-            var premio = parametro("PREMIO_POR_KG_EMBALADEIRA");
-            var idsPackingHouses = filtro.IdsPackingHouses ?? Enumerable.Empty<int>();
-            var grupos = caixas(pallets.Where(p => filtro.IsIncluirQualquerPackingHouse || idsPackingHouses.Contains(p.IdPackingHouse)))
-                .Where(c => c.Caixa.DataEHoraDaBipagem.Date >= filtro.Periodo.DataInicial.Date && c.Caixa.DataEHoraDaBipagem.Date <= filtro.Periodo.DataFinal.Date)
-                .GroupBy(c => c.Caixa.IdEmbaladeira)
-                .Select(g =>
-                {
-                    var dias = g.GroupBy(c => c.Caixa.DataEHoraDaBipagem.Date).OrderBy(d => d.Key).Select(d =>
-                    {
-                        var kg = d.Sum(c => c.Pallet.PesoDaFichaTecnica);
-                        var acima = Math.Max(0, kg - meta);
-                        return new ProducaoPorEmbaladeiraDTO.ItemDTO
-                        {
-                            DataDeReferencia = d.Key,
-                            ProducaoKg = kg,
-                            MetaProducaoKg = meta,
-                            ProducaoAcimaDaMetaKg = acima,
-                            ValorPremioPorKg = premio,
-                            ValorPremioTotal = acima * premio
-                        };
-                    }).ToList();
-                    return new ProducaoPorEmbaladeiraDTO.GrupoDTO
-                    {
-                        IdEmbaladeira = g.Key,
-                        NomeDaEmbaladeira = nomeDaEmbaladeira(g.First().Caixa),
-                        ProducaoKg = dias.Sum(d => d.ProducaoKg),
-                        ProducaoAcimaDaMetaKg = dias.Sum(d => d.ProducaoAcimaDaMetaKg),
-                        ValorPremioTotal = dias.Sum(d => d.ValorPremioTotal),
-                        Itens = dias
-                    };
-                });
-            return new ProducaoPorEmbaladeiraDTO { Grupos = grupos.OrderBy(g => g.NomeDaEmbaladeira).ToList() };
-        }
-
         // SHIPMENTS, CONFIRMATIONS AND INVOICES
 
         public IdentificadorDTO SalvaExpedicao(ExpedicaoPackingDTO expedicao)
@@ -670,11 +628,6 @@ namespace PackingApi
         private static bool igual(string a, string b)
         {
             return string.Equals(a?.Trim(), b?.Trim(), StringComparison.OrdinalIgnoreCase);
-        }
-
-        private decimal parametro(string nome)
-        {
-            return decimal.TryParse(Cadastros.ParametrosDeSistema.GetValueOrDefault(nome), NumberStyles.Number, CultureInfo.InvariantCulture, out var valor) ? valor : 0;
         }
 
         private static IEnumerable<(Caixa Caixa, PalletDaProducaoPackingDTO Pallet)> caixas(IEnumerable<PalletDaProducaoPackingDTO> lista)

@@ -1,5 +1,5 @@
-// Stand-in for the program's server: an ASP.NET Core minimal API serving every URL the client
-// calls (PackingAPI/..., PlanejamentoAgricolaAPI/..., the master data, the session and the
+// Stand-in for the program's server: an ASP.NET Core minimal API serving every URL the module's
+// screens call (PackingAPI/..., PlanejamentoAgricolaAPI/..., the master data, the session and the
 // invoices), with its data in memory (Dados.cs). JSON goes both ways through Newtonsoft's default
 // settings, as the client sends and reads it. Start: dotnet PackingApi.dll --urls http://127.0.0.1:5080
 using DataTransfer.DTO;
@@ -64,7 +64,6 @@ var api = app.MapGroup("PackingAPI");
 
 // Packing houses
 api.MapGet("PackingHouses", () => json(dados.PackingHouses));
-api.MapGet("PackingHouses/ListaPackingHouses", () => json(dados.PackingHouses));
 api.MapGet("PackingHouse/{id}", (int id) => json(dados.PackingHouses.FirstOrDefault(p => p.Id == id)));
 
 // Orders
@@ -86,10 +85,8 @@ post<List<PalletDaProducaoPackingDTO>>(api, "RegistroDaProducao/SalvaPalletsDaPr
 post<PalletDaProducaoPackingDTO>(api, "RegistroDaProducao/SalvaPalletDaProducao", dados.SalvaPallet);
 api.MapGet("RegistroDaProducao/ConsultaPalletDaProducao/{id}", (int id) => json(dados.Pallet(id)));
 executa<List<int>>(api, "RegistroDaProducao/RemoveCaixas", dados.RemoveCaixas);
-executa<List<PalletDaProducaoPackingDTO>>(api, "RegistroDaProducao/LimpaPalletsDaProducao", lista => dados.RemoveCaixas(lista.Select(p => p.Id)));
 executa<List<PalletDaProducaoPackingDTO>>(api, "RegistroDaProducao/DeletaPalletsDaProducao", lista => dados.DeletaPallets(lista.Select(p => p.Id)));
 api.MapGet("RegistroDaProducao/GeraIdsDeNovasCaixas/{quantidade}", (int quantidade) => json(dados.GeraIdsDeNovasCaixas(quantidade)));
-api.MapGet("RegistroDaProducao/NumeroDoPallet/{idPacking}", (int idPacking) => json(dados.NumeroDoPallet(idPacking)));
 
 // Technical sheets
 api.MapGet("FichasTecnicas", () => json(dados.Fichas()));
@@ -98,7 +95,7 @@ api.MapGet("FichasTecnicas/Ficha/{id}", (int id) => json(dados.Ficha(id)));
 api.MapGet("FichaTecnica/{id}", (int id) => json(dados.Ficha(id)));
 api.MapGet("FichasTecnicas/FichaPelaDescricao/{descricao}", (string descricao) => json(dados.FichaPelaDescricao(Uri.UnescapeDataString(descricao))));
 api.MapGet("FichasTecnicas/FichasDaOrdem/{idOrdem}", (int idOrdem) => json(dados.FichasDaOrdem(idOrdem)));
-foreach (var rota in new[] { "FichasTecnicas/SalvaFicha", "FichasTecnicas/SalvaFichaTecnica", "FichaTecnica/SalvaFichaTecnica" })
+foreach (var rota in new[] { "FichasTecnicas/SalvaFicha", "FichaTecnica/SalvaFichaTecnica" })
 {
     post<FichaTecnicaPackingDTO>(api, rota, dados.SalvaFicha);
 }
@@ -111,7 +108,6 @@ api.MapGet("Embaladeira/{id}", (int id) => json(dados.Embaladeira(id)));
 executa<EmbaladeiraDTO>(api, "Embaladeiras/SalvaEmbaladeira", dados.SalvaEmbaladeira);
 executa<int[]>(api, "ExcluiEmbaladeiras", dados.ExcluiEmbaladeiras);
 api.MapGet("RankingDasEmbaladeiras/{data}/{idPacking}", (DateTime data, int idPacking) => json(dados.Ranking(data, idPacking)));
-post<FiltroDaProducaoPorEmbaladeiraDTO>(api, "ProducaoPorEmbaladeira", dados.ProducaoPorEmbaladeira);
 
 // Shipments, confirmations and invoices
 post<ExpedicaoPackingDTO>(api, "Expedicoes/SalvaExpedicao", dados.SalvaExpedicao);

@@ -23,7 +23,7 @@ namespace MiteZo.Tests
         public void RestClientPassaDataETextoComoSegmentosDoCaminho()
         {
             var descricao = "Ficha / teste " + Guid.NewGuid().ToString("N");
-            RestClient.Post<IdentificadorDTO>("PackingAPI/FichasTecnicas/SalvaFichaTecnica", new FichaTecnicaPackingDTO
+            RestClient.Post<IdentificadorDTO>("PackingAPI/FichaTecnica/SalvaFichaTecnica", new FichaTecnicaPackingDTO
             {
                 Descricao = descricao,
                 PesoLiquido = 5,

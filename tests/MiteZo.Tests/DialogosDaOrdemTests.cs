@@ -38,7 +38,7 @@ namespace MiteZo.Tests
                 Produto = new FichaTecnicaPackingDTO.ItemDeEstoqueDTO { Id = 2 },
                 Itens = { new FichaTecnicaPackingDTO.ItemDTO { IdItemDeEstoque = 4, Quantidade = 2 } }
             };
-            ficha.Id = RestClient.Post<IdentificadorDTO>("PackingAPI/FichasTecnicas/SalvaFichaTecnica", ficha).Id;
+            ficha.Id = RestClient.Post<IdentificadorDTO>("PackingAPI/FichaTecnica/SalvaFichaTecnica", ficha).Id;
             return ficha;
         }
 

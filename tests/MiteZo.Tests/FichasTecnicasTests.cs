@@ -16,7 +16,7 @@ namespace MiteZo.Tests
 
         private static FichaTecnicaPackingDTO ficha(int id) => RestClient.Get<FichaTecnicaPackingDTO>("PackingAPI/FichasTecnicas/Ficha", id);
 
-        private static int gravaFicha(string descricao) => RestClient.Post<IdentificadorDTO>("PackingAPI/FichasTecnicas/SalvaFichaTecnica", new FichaTecnicaPackingDTO
+        private static int gravaFicha(string descricao) => RestClient.Post<IdentificadorDTO>("PackingAPI/FichaTecnica/SalvaFichaTecnica", new FichaTecnicaPackingDTO
         {
             Descricao = descricao,
             PesoLiquido = 5,

@@ -153,7 +153,7 @@ namespace MiteZo.Tests
         private int criaOrdem()
         {
             var fichas = new[] { (Produto: 2, Peso: 4.5m, Caixas: 12, Descricao: $"Uva {marca} A"), (Produto: 3, Peso: 9m, Caixas: 5, Descricao: $"Uva {marca} B") };
-            var idsDasFichas = fichas.Select(f => RestClient.Post<IdentificadorDTO>("PackingAPI/FichasTecnicas/SalvaFichaTecnica", new FichaTecnicaPackingDTO
+            var idsDasFichas = fichas.Select(f => RestClient.Post<IdentificadorDTO>("PackingAPI/FichaTecnica/SalvaFichaTecnica", new FichaTecnicaPackingDTO
             {
                 Descricao = f.Descricao,
                 PesoLiquido = f.Peso,

@@ -19,7 +19,7 @@ namespace MiteZo.Tests
         private static readonly Lazy<FichaTecnicaPackingDTO> ficha = new Lazy<FichaTecnicaPackingDTO>(() =>
         {
             var descricao = "Vitória 4,5 kg " + Guid.NewGuid().ToString("N");
-            RestClient.Post<IdentificadorDTO>("PackingAPI/FichasTecnicas/SalvaFichaTecnica", new FichaTecnicaPackingDTO
+            RestClient.Post<IdentificadorDTO>("PackingAPI/FichaTecnica/SalvaFichaTecnica", new FichaTecnicaPackingDTO
             {
                 Descricao = descricao,
                 PesoLiquido = 4.5m,

@@ -1,3 +1,5 @@
+// Stand-in for the sales module's invoice form, which is not part of this module: it shows the
+// note and takes the vehicle plate, and saves it through the server.
 using System;
 using System.Drawing;
 using System.Linq;
