@@ -309,10 +309,11 @@ namespace MiteZo.Builders
                 try
                 {
                     using (var ms = new MemoryStream(bytes))
+                    using (var bitmap = SKBitmap.Decode(ms))
                     {
                         // Fallback for formats iTextSharp cannot read directly: the image is
                         // decoded with SkiaSharp and passed on as PNG.
-                        return Image.GetInstance(SKBitmap.Decode(ms), SKEncodedImageFormat.Png, 100);
+                        return Image.GetInstance(bitmap, SKEncodedImageFormat.Png, 100);
                     }
                 }
                 catch { return null; }

@@ -181,10 +181,10 @@ namespace MiteZo.Builders {
                 return Image.GetInstance(bytes);
             } catch {
                 try {
-                    // The image is converted before the stream is disposed, so the returned object
-                    // does not depend on the stream.
-                    using (var ms = new MemoryStream(bytes)) {
-                        var img = SKBitmap.Decode(ms);
+                    // The image is converted before the stream and the bitmap are disposed, so the
+                    // returned object depends on neither.
+                    using (var ms = new MemoryStream(bytes))
+                    using (var img = SKBitmap.Decode(ms)) {
                         return Image.GetInstance(img, SKEncodedImageFormat.Png, 100);
                     }
                 } catch {

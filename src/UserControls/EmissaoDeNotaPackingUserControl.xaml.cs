@@ -26,7 +26,7 @@ namespace MiteZo.UserControls
         /// </summary>
         public bool IncluiNota(NotaFiscalDeSaidaDTO nota)
         {
-            var view = new NotaFiscalDeSaidaView(nota, false);
+            using var view = new NotaFiscalDeSaidaView(nota, false);
             var form = (System.Windows.Forms.Form)view;
             form.ShowDialog();
 

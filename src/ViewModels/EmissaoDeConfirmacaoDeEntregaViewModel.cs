@@ -175,7 +175,7 @@ namespace MiteZo.ViewModels
         {
             // The delegate receives the eligible pallets and returns the selection; returning null
             // keeps the earlier selection and its rows.
-            palletsSelecionados = adicionaPallets(Pallets);
+            palletsSelecionados = adicionaPallets(Pallets) ?? palletsSelecionados;
             if (palletsSelecionados == null) return;
             PalletsVM.ClearAll();
             foreach (var pallet in palletsSelecionados)

@@ -170,7 +170,7 @@ namespace MiteZo.ViewModels
         {
             // The callback receives the available pallets and returns the chosen ones; a null
             // return keeps the previous selection and grid.
-            palletsSelecionados = adicionaPallets(Pallets);
+            palletsSelecionados = adicionaPallets(Pallets) ?? palletsSelecionados;
             if (palletsSelecionados == null)
                 return;
             PalletsVM.ClearAll();

@@ -21,6 +21,8 @@ namespace MiteZo.Tests
             var vm = preenche(new EmissaoDeExpedicaoViewModel(new Tela(), expedicao));
             List<PalletDaProducaoPackingDTO> escolhidos = null;
             vm.AdicionaPallets(pallets => escolhidos = escolhe(pallets, 2));
+            // The picker opened again and cancelled keeps the choice.
+            vm.AdicionaPallets(_ => null);
 
             Assert.True(vm.Salva());
             var gravada = Assert.Single(RestClient.Get<OrdemDeProducaoPackingDTO>("PackingAPI/OrdemDeProducao", idOrdem).Expedicoes);
@@ -69,6 +71,7 @@ namespace MiteZo.Tests
             var vm = new EmissaoDeConfirmacaoDeEntregaViewModel(new Tela(), novaConfirmacao(idOrdem));
             var expedido = Assert.Single(vm.Pallets);
             vm.AdicionaPallets(pallets => escolhe(pallets, 1));
+            vm.AdicionaPallets(_ => null);
             vm.Recebedor = "Maria das Dores";
             vm.Observacoes = "Duas caixas amassadas";
             vm.IsSemProblema = false;
