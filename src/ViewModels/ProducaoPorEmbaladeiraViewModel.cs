@@ -180,10 +180,11 @@ namespace MiteZo.ViewModels
         {
             try
             {
-                // Only NomesDasEmpresasSelecionadas is raised again; the date and id bindings are
-                // not notified here.
                 FiltroDaProducaoPorEmbaladeiraDTO.Copia(cloneDoFiltro, filtro);
                 VisibilidadeBotoesDoFiltro = "Collapsed";
+                notify(() => DataInicial);
+                notify(() => DataFinal);
+                notify(() => IdsEmpresasSelecionadas);
                 notify(() => NomesDasEmpresasSelecionadas);
             }
             catch (Exception ex) { view.ShowError(ex); }

@@ -167,6 +167,8 @@ namespace MiteZo.ViewModels {
 				FiltroDoRankingDasEmbaladeirasDTO.Copia(this.cloneDoFiltro, this.filtro);
 				this.VisibilidadeBotoesDoFiltro = "Collapsed";
 				this.notify("IdPackingHouse");
+				RemoveErrors("DataDaProducao");
+				validaDataDaProducao();
 				this.notify("DataDaProducao");
 			} catch(Exception e) {
 				this.viewServices.ShowError(e);

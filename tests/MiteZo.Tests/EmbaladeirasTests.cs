@@ -197,6 +197,11 @@ namespace MiteZo.Tests
                 Assert.Equal(2, vm.IdPackingHouse);
                 Assert.Equal("Collapsed", vm.VisibilidadeBotoesDoFiltro);
                 Assert.Contains(nameof(vm.DataDaProducao), avisadas);
+
+                // A blank date is refused; cancelling restores the date and drops its error.
+                vm.DataDaProducao = "";
+                vm.CancelaFiltro();
+                Assert.Null(vm.GetErrors(nameof(vm.DataDaProducao)));
             }));
         }
 
