@@ -41,7 +41,7 @@ namespace MiteZo.UserControls
         {
             try
             {
-                var fconfig = new FConfiguraImpressao();
+                using var fconfig = new FConfiguraImpressao();
                 if (fconfig.ShowDialog() != WinForms.DialogResult.OK)
                     return;
 

@@ -69,7 +69,7 @@ namespace MiteZo.UserControls
         {
             // This is a Windows Forms form, so it gets no WPF owner and its result is read from
             // DialogResult instead of the ShowDialog return value.
-            var view = new NotaFiscalDeSaidaView(nota, false);
+            using var view = new NotaFiscalDeSaidaView(nota, false);
 
             view.ShowDialog();
 
@@ -271,7 +271,7 @@ namespace MiteZo.UserControls
         {
             try
             {
-                var fconfig = new FConfiguraImpressao();
+                using var fconfig = new FConfiguraImpressao();
                 if (fconfig.ShowDialog() != WinForms.DialogResult.OK)
                 {
                     return;

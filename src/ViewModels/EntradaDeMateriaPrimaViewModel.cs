@@ -24,9 +24,9 @@ namespace MiteZo.ViewModels
                 if (Nullable.Equals(NumeroDeContentores, value))
                     return;
                 entrada.NumeroDeContentores = value;
-                // A missing factor counts as 0; the rounding to 2 places is then cut to a whole
-                // number by the int cast, e.g. 3 × 12.75 = 38.25 stored as 38.
-                entrada.PesoLiquidoTotal = (int)Decimal.Round( (entrada.NumeroDeContentores ?? 0) * (entrada.PesoMedioPorContentor ?? 0),2);
+                // A missing factor counts as 0; the product is rounded to a whole number, e.g.
+                // 3 × 12.9 = 38.7 stored as 39.
+                entrada.PesoLiquidoTotal = (int)Decimal.Round( (entrada.NumeroDeContentores ?? 0) * (entrada.PesoMedioPorContentor ?? 0));
                 // PesoLiquidoTotal has no setter, so it is notified by name whenever either factor
                 // changes.
                 notify(nameof(PesoLiquidoTotal));
@@ -41,7 +41,7 @@ namespace MiteZo.ViewModels
                 if (Nullable.Equals(PesoMedioPorContentor, value))
                     return;
                 entrada.PesoMedioPorContentor = value;
-                entrada.PesoLiquidoTotal = (int)Decimal.Round((entrada.NumeroDeContentores ?? 0) * (entrada.PesoMedioPorContentor ?? 0), 2);
+                entrada.PesoLiquidoTotal = (int)Decimal.Round((entrada.NumeroDeContentores ?? 0) * (entrada.PesoMedioPorContentor ?? 0));
                 notify(nameof(PesoLiquidoTotal));
                 Notify();
             }

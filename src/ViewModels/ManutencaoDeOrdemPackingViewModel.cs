@@ -71,8 +71,8 @@ namespace MiteZo.ViewModels
                 if (Nullable.Equals(IdPackingHouse, value)) return;
                 ordem.IdPackingHouse = value;
                 // The name is set to the single packing house offered in PackingHouses, whatever
-                // id was chosen; validation checks this name, not the id.
-                ordem.NomeDaPackingHouse = "MATRIZ";
+                // id was chosen, and cleared with the id; validation checks this name, not the id.
+                ordem.NomeDaPackingHouse = value == null ? null : "MATRIZ";
                 Notify(() => NomeDaPackingHouse);
                 Notify(() => IdPackingHouse);
             }
@@ -124,22 +124,21 @@ namespace MiteZo.ViewModels
         }
 
         /// <summary>
-        /// These getters read the converted sheet on the order, so they need that slot filled
-        /// before binding asks for them.
+        /// These getters read the converted sheet on the order; an empty slot gives null.
         /// </summary>
         public string DescricaoDaFichaTecnica1
         {
-            get => ordem.FichaTecnica1.Descricao;
+            get => ordem.FichaTecnica1?.Descricao;
         }
 
         public string DescricaoDaFichaTecnica2
         {
-            get => ordem.FichaTecnica2.Descricao;
+            get => ordem.FichaTecnica2?.Descricao;
         }
 
         public string DescricaoDaFichaTecnica3
         {
-            get => ordem.FichaTecnica3.Descricao;
+            get => ordem.FichaTecnica3?.Descricao;
         }
 
         public int? IdFichaTecnica1
@@ -292,15 +291,15 @@ namespace MiteZo.ViewModels
 
         /// <summary>
         /// Converts a sheet from the sheet DTO type to the nested type the order carries, copying
-        /// product, unit and items field by field. A null sheet or order leaves the slot unchanged;
-        /// only slot numbers 1 to 3 are accepted.
+        /// product, unit and items field by field. A null sheet clears the slot and a null order is
+        /// left unchanged; only slot numbers 1 to 3 are accepted.
         /// </summary>
         public void AtribuiFichaTecnicaNaOrdem(FichaTecnicaPackingDTO fichaOrigem, DataTransfer.DTO.OrdemDeProducaoPackingDTO ordemDestino, int numeroFicha)
         {
-            if (fichaOrigem == null || ordemDestino == null)
+            if (ordemDestino == null)
                 return;
 
-            var fichaConvertida = new DataTransfer.DTO.OrdemDeProducaoPackingDTO.FichaTecnicaDTO
+            var fichaConvertida = fichaOrigem == null ? null : new DataTransfer.DTO.OrdemDeProducaoPackingDTO.FichaTecnicaDTO
             {
                 Id = fichaOrigem.Id,
                 Descricao = fichaOrigem.Descricao,

@@ -78,7 +78,7 @@ public class OrdemDeProducaoPackingViewModel : VmBase
             // Fetches the packing house from the service on every change so the displayed name
             // comes from the server rather than from the selection list.
             packinghouse = RestClient.Get<PackingHouseDTO>("PackingAPI/PackingHouse", value);
-            ordem.NomeDaPackingHouse = packinghouse.Nome;
+            ordem.NomeDaPackingHouse = packinghouse?.Nome;
             Notify(nameof(NomeDaPackingHouse));
             Notify(nameof(IdPackingHouse));
         }
@@ -139,13 +139,9 @@ public class OrdemDeProducaoPackingViewModel : VmBase
             if (IdImportador == value) return;
             ordem.IdImportador = value;
             importador = null;
-            // The name is refreshed only when an importer is set; setting the id to null leaves
-            // the previous NomeImportador in the order.
-            if (value.HasValue)
-            {
-                ordem.NomeImportador = Importador?.Nome;
-                Notify(nameof(NomeImportador));
-            }
+            // A cleared id clears the name too.
+            ordem.NomeImportador = Importador?.Nome;
+            Notify(nameof(NomeImportador));
             Notify(nameof(IdImportador));
         }
     }
@@ -164,22 +160,18 @@ public class OrdemDeProducaoPackingViewModel : VmBase
             // Technical sheets are listed per product, so the cached list is dropped and reloaded
             // on the next read of Fichas.
             fichas = null;
-            // Writes the backing ids directly, so none of the sheet setters run here: no service
-            // call and no item reload; the sheet choices are notified so the combos show them cleared.
-            ordem.IdFichaTecnica1 = null;
-            ordem.IdFichaTecnica2 = null;
-            ordem.IdFichaTecnica3 = null;
-            Notify(nameof(IdFichaTecnica1));
-            Notify(nameof(IdFichaTecnica2));
-            Notify(nameof(IdFichaTecnica3));
+            // The sheet setters clear each chosen sheet with its items and description.
+            IdFichaTecnica1 = null;
+            IdFichaTecnica2 = null;
+            IdFichaTecnica3 = null;
             Notify(nameof(NomeDoProduto));
             Notify(nameof(IdProduto));
         }
     }
 
-    public string? DescricaoDaFichaTecnica1 => ordem.FichaTecnica1.Descricao;
-    public string? DescricaoDaFichaTecnica2 => ordem.FichaTecnica2.Descricao;
-    public string? DescricaoDaFichaTecnica3 => ordem.FichaTecnica3.Descricao;
+    public string? DescricaoDaFichaTecnica1 => ordem.FichaTecnica1?.Descricao;
+    public string? DescricaoDaFichaTecnica2 => ordem.FichaTecnica2?.Descricao;
+    public string? DescricaoDaFichaTecnica3 => ordem.FichaTecnica3?.Descricao;
 
     public int? IdFichaTecnica1
     {
@@ -190,8 +182,7 @@ public class OrdemDeProducaoPackingViewModel : VmBase
             ordem.IdFichaTecnica1 = value;
             // A cleared id is sent as 0 through GetValueOrDefault.
             FichaTecnica1 = RestClient.Get<FichaTecnicaPackingDTO>("PackingAPI/FichasTecnicas/Ficha", value.GetValueOrDefault());
-            // When the service returns null this returns without touching the order, so the
-            // previous sheet stays in the order.
+            // When the service returns nothing, the order's sheet is cleared.
             AtribuiFichaTecnicaNaOrdem(FichaTecnica1, ordem, 1);
             // Must run after the mapping above, because the items are read from the order's copy
             // of the sheet and not from the fetched DTO.
@@ -309,9 +300,9 @@ public class OrdemDeProducaoPackingViewModel : VmBase
     {
         get
         {
-            // Fetched once and sorted by description; it stays cached until IdProduto or
-            // IncluiFichaTecnica sets it to null.
-            return fichas ??= RestClient.Get<List<FichaTecnicaPackingDTO>>("PackingAPI/FichasTecnicas").OrderBy(ficha=> ficha.Descricao).ToList();
+            // Fetched once, the order's product's sheets sorted by description; it stays cached
+            // until IdProduto or IncluiFichaTecnica sets it to null.
+            return fichas ??= RestClient.Get<List<FichaTecnicaPackingDTO>>("PackingAPI/FichasTecnicas").Where(ficha => ficha.Produto?.Id == ordem.IdProduto).OrderBy(ficha=> ficha.Descricao).ToList();
         }
     }
 
@@ -393,17 +384,17 @@ public class OrdemDeProducaoPackingViewModel : VmBase
 
     /// <summary>
     /// Copies the fetched sheet into the order's own nested DTO types, so the order holds its own
-    /// sheet, product and unit objects. numeroFicha must be 1, 2 or 3; any other value throws after
-    /// the copy is built.
+    /// sheet, product and unit objects; a null sheet clears the slot. numeroFicha must be 1, 2 or 3;
+    /// any other value throws after the copy is built.
     /// </summary>
     public void AtribuiFichaTecnicaNaOrdem(FichaTecnicaPackingDTO? fichaOrigem, OrdemDeProducaoPackingDTO? ordemDestino, int numeroFicha)
     {
         // 🔸 Validações iniciais
-        if (fichaOrigem == null || ordemDestino == null)
+        if (ordemDestino == null)
             return;
 
         // 🔸 Cria o objeto da ficha de destino com o mapeamento completo
-        var fichaDestino = new OrdemDeProducaoPackingDTO.FichaTecnicaDTO
+        var fichaDestino = fichaOrigem == null ? null : new OrdemDeProducaoPackingDTO.FichaTecnicaDTO
         {
             Id = fichaOrigem.Id,
             Descricao = fichaOrigem.Descricao,
@@ -472,9 +463,7 @@ public class OrdemDeProducaoPackingViewModel : VmBase
     public void RemoveImportador()
     {
         IdImportador = null;
-        ordem.NomeImportador = null;
         notify(nameof(IdImportador));
-        notify(nameof(NomeImportador));
     }
 
     public void SelecionaLavoura()
@@ -620,8 +609,8 @@ public class OrdemDeProducaoPackingViewModel : VmBase
             return;
         }
 
-        // Second check on the ids: a sheet object can still be present in the order after its id
-        // was cleared, as IdProduto does.
+        // Second check on the ids: a sheet object can still be present in the order without its
+        // id.
         bool todosIdsVazios = !IdFichaTecnica1.HasValue
                      && !IdFichaTecnica2.HasValue
                      && !IdFichaTecnica3.HasValue;

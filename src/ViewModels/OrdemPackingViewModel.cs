@@ -77,7 +77,7 @@ namespace MiteZo.ViewModels
 
                 ordem.IdPackingHouse = value;
                 packinghouse = RestClient.Get<PackingHouseDTO>("PackingAPI/PackingHouse", value);
-                ordem.NomeDaPackingHouse = packinghouse.Nome;
+                ordem.NomeDaPackingHouse = packinghouse?.Nome;
                 Notify(nameof(NomeDaPackingHouse));
 
                 Notify(nameof(IdPackingHouse));
@@ -182,12 +182,12 @@ namespace MiteZo.ViewModels
                 produto = null;
                 ordem.NomeDoProduto = Produto?.Nome;
                 // Clearing the sheet list makes Fichas fetch again on its next read. The three
-                // sheet ids are dropped so that sheets chosen for the previous product are not
-                // kept against the new one.
+                // sheets are cleared through their setters so that sheets chosen for the previous
+                // product, their items and descriptions are not kept against the new one.
                 fichas = null;
-                ordem.IdFichaTecnica1 = null;
-                ordem.IdFichaTecnica2 = null;
-                ordem.IdFichaTecnica3 = null;
+                IdFichaTecnica1 = null;
+                IdFichaTecnica2 = null;
+                IdFichaTecnica3 = null;
                 Notify(nameof(NomeDoProduto));
 
                 Notify(nameof(IdProduto));
@@ -265,10 +265,11 @@ namespace MiteZo.ViewModels
         public FichaTecnicaPackingDTO FichaTecnica3 => fichaTecnica3;
 
         /// <summary>
-        /// Sorted by description for display. The result stays cached until the field is set to
-        /// null, which happens after a new sheet is added or the product changes.
+        /// The order's product's sheets, sorted by description for display. The result stays cached
+        /// until the field is set to null, which happens after a new sheet is added or the product
+        /// changes.
         /// </summary>
-        public List<FichaTecnicaPackingDTO> Fichas => fichas ?? (fichas = RestClient.Get<List<FichaTecnicaPackingDTO>>("PackingAPI/FichasTecnicas").OrderBy(ficha => ficha.Descricao).ToList());
+        public List<FichaTecnicaPackingDTO> Fichas => fichas ?? (fichas = RestClient.Get<List<FichaTecnicaPackingDTO>>("PackingAPI/FichasTecnicas").Where(ficha => ficha.Produto?.Id == ordem.IdProduto).OrderBy(ficha => ficha.Descricao).ToList());
         public List<PackingHouseDTO> PackingHouses => packinghouses ?? (packinghouses = RestClient.Get<List<PackingHouseDTO>>("PackingAPI/PackingHouses/ListaPackingHouses"));
         public List<ClienteFornecedorDTO> Clientes => Cache.ClienteFornecedorCache.Clientes;
         /// <summary>
@@ -331,15 +332,15 @@ namespace MiteZo.ViewModels
 
         /// <summary>
         /// Copies a fetched sheet into the order's own nested types, including each item's stock
-        /// item and unit. A slot number outside 1 to 3 throws. A null sheet or order returns
-        /// without touching the slot, so whatever was there before stays.
+        /// item and unit. A slot number outside 1 to 3 throws. A null sheet clears the slot; a null
+        /// order returns without change.
         /// </summary>
         public void AtribuiFichaTecnicaNaOrdem(FichaTecnicaPackingDTO fichaOrigem, OrdemDeProducaoPackingDTO ordemDestino, int numeroFicha)
         {
-            if (fichaOrigem == null || ordemDestino == null)
+            if (ordemDestino == null)
                 return;
 
-            var fichaDTO = new OrdemDeProducaoPackingDTO.FichaTecnicaDTO
+            var fichaDTO = fichaOrigem == null ? null : new OrdemDeProducaoPackingDTO.FichaTecnicaDTO
             {
                 Id = fichaOrigem.Id,
                 Descricao = fichaOrigem.Descricao,

@@ -43,7 +43,7 @@ namespace MiteZo.Views
 
         public LavouraProxy? SelecionaLavoura(List<LavouraProxy> lavouras)
         {
-            FSelecionaLavoura view = new(lavouras);
+            using FSelecionaLavoura view = new(lavouras);
             _ = view.ShowDialog();
 
             // This is a Windows Forms dialog, so its result is the Forms enum rather than a

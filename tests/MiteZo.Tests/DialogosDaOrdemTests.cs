@@ -181,7 +181,7 @@ namespace MiteZo.Tests
         public void EscolheFichaEVeSeusItensQueOProdutoDepoisLimpa()
         {
             var ficha = criaFicha();
-            var editor = new OrdemDeProducaoPackingViewModel(new JanelaDaOrdem(), ordemEmBranco());
+            var editor = new OrdemDeProducaoPackingViewModel(new JanelaDaOrdem(), ordemEmBranco()) { IdProduto = 2 };
             Assert.Contains(editor.Fichas, f => f.Id == ficha.Id);
 
             editor.IdFichaTecnica1 = ficha.Id;
@@ -191,19 +191,20 @@ namespace MiteZo.Tests
             Assert.Equal("Caixa de papelão 5 kg", item.Produto);
             Assert.Equal(2, item.Quantidade);
 
-            // Sheets belong to the product: choosing it afterwards clears the choice, and the combo must show it.
+            // Sheets belong to the product: changing it afterwards clears the choice, and the combo must show it.
             var avisos = new List<string>();
             editor.PropertyChanged += (s, e) => avisos.Add(e.PropertyName);
             editor.IdProduto = 1;
             Assert.Null(editor.IdFichaTecnica1);
             Assert.Contains(nameof(editor.IdFichaTecnica1), avisos);
+            Assert.Null(editor.DescricaoDaFichaTecnica1);
         }
 
         [Fact]
         public void CriaFichaPeloEditorEAVeOferecida()
         {
             var janela = new JanelaDaOrdem();
-            var editor = new OrdemDeProducaoPackingViewModel(janela, ordemEmBranco());
+            var editor = new OrdemDeProducaoPackingViewModel(janela, ordemEmBranco()) { IdProduto = 2 };
             var descricao = unico("Ficha do editor");
             Assert.DoesNotContain(editor.Fichas, f => f.Descricao == descricao);
             var tela = new Tela();
@@ -388,6 +389,8 @@ namespace MiteZo.Tests
                 return salvo;
             }
 
+            // No such packing house: refused on its name.
+            editor.IdPackingHouse = 99;
             Assert.False(salva());
             foreach (var campo in new[] { "DescricaoDaFichaTecnica1", "NomeDaPackingHouse", "NomeDoCliente", "NomeDoProduto", "IdLocalDeArmazenagemEmbalagens" })
             {
