@@ -41,9 +41,9 @@ namespace MiteZo.Builders
             float pageH = Utilities.MillimetersToPoints(17f);
             float colGap = Utilities.MillimetersToPoints(1f);
             
-            float nudgeDown  = Utilities.MillimetersToPoints(0.85f);
+            float sidePad    = Utilities.MillimetersToPoints(0.85f);
             float raiseTop   = Utilities.MillimetersToPoints(1.5f);
-            float shiftLeft  = Utilities.MillimetersToPoints(0.3f);
+            float innerPadLR = Utilities.MillimetersToPoints(0.3f);
 
             
             // Each label column gets half the width left after the gap, so (100 - 1) / 2 = 49.5
@@ -66,7 +66,7 @@ namespace MiteZo.Builders
             float padVerticalBarcode  = Utilities.MillimetersToPoints(0.2f); // padding entre barcode e código
             float padVerticalTexto    = Utilities.MillimetersToPoints(0.5f);
             // This width is the label column minus twice the 0.85 mm offset, about 47.8 mm.
-            float innerHPad           = labelOuterW - nudgeDown * 2; 
+            float labelContentW       = labelOuterW - sidePad * 2; 
 
             {
                 int indexAtual = 0;
@@ -81,18 +81,18 @@ namespace MiteZo.Builders
                         if (indexAtual + 1 >= totalAEmitir)
                             throw new ArgumentException("Lista de números inconsistente: faltam números para completar o par da página.");
 
-                        int num1 = numeros[indexAtual++];
-                        int num2 = numeros[indexAtual++];
+                        int numeroEsq = numeros[indexAtual++];
+                        int numeroDir = numeros[indexAtual++];
                         
                         var etiquetaEsq = BuildEtiquetaTable(
-                            emb, num1, writer,
-                            innerHPad, barcodeHeight, padVerticalBarcode, padVerticalTexto, 
-                            shiftLeft,
+                            emb, numeroEsq, writer,
+                            labelContentW, barcodeHeight, padVerticalBarcode, padVerticalTexto, 
+                            innerPadLR,
                             fonteCodigo, fonteNome
                         );
                         var etiquetaDir = BuildEtiquetaTable(
-                            emb, num2, writer, 
-                            innerHPad, barcodeHeight, padVerticalBarcode, padVerticalTexto, shiftLeft, fonteCodigo, fonteNome
+                            emb, numeroDir, writer, 
+                            labelContentW, barcodeHeight, padVerticalBarcode, padVerticalTexto, innerPadLR, fonteCodigo, fonteNome
                         );
                         
                         // KeepTogether and no row splitting keep both labels of a pair on the same
@@ -113,8 +113,8 @@ namespace MiteZo.Builders
                             Border = PdfPCell.NO_BORDER, 
                             PaddingTop = raiseTop,  
                             PaddingBottom = 0f,
-                            PaddingLeft = nudgeDown,
-                            PaddingRight = nudgeDown / 2, 
+                            PaddingLeft = sidePad,
+                            PaddingRight = sidePad / 2, 
                             HorizontalAlignment = Element.ALIGN_CENTER,
                             VerticalAlignment = Element.ALIGN_TOP
                         });
@@ -130,8 +130,8 @@ namespace MiteZo.Builders
                             Border = PdfPCell.NO_BORDER, 
                             PaddingTop = raiseTop, 
                             PaddingBottom = 0f, 
-                            PaddingLeft = nudgeDown / 2, 
-                            PaddingRight = nudgeDown, 
+                            PaddingLeft = sidePad / 2, 
+                            PaddingRight = sidePad, 
                             HorizontalAlignment = Element.ALIGN_CENTER, 
                             VerticalAlignment = Element.ALIGN_TOP
                         });
@@ -154,7 +154,7 @@ namespace MiteZo.Builders
         private static PdfPTable BuildEtiquetaTable(EmbaladeiraDTO emb,
             int numero, PdfWriter writer, 
             float labelContentW, 
-            float hBarcode, float padV, float padVU, float innerPaddingLR, Font fonteCodigo, Font fonteNome)
+            float hBarcode, float padBottom, float padTop, float innerPaddingLR, Font fonteCodigo, Font fonteNome)
         {
             // The barcode encodes the plain ids, while the printed text pads each part to three
             // digits, e.g. 7 and 42 become "007-042".
@@ -195,8 +195,8 @@ namespace MiteZo.Builders
                 Border = PdfPCell.NO_BORDER,
                 HorizontalAlignment = Element.ALIGN_CENTER,
                 VerticalAlignment = Element.ALIGN_MIDDLE,
-                PaddingTop = padVU,
-                PaddingBottom = padV,
+                PaddingTop = padTop,
+                PaddingBottom = padBottom,
                 PaddingLeft = innerPaddingLR,
                 PaddingRight = innerPaddingLR
             };
@@ -207,7 +207,7 @@ namespace MiteZo.Builders
                 Border = PdfPCell.NO_BORDER,
                 HorizontalAlignment = Element.ALIGN_CENTER,
                 PaddingTop = 0f,
-                PaddingBottom = padV,
+                PaddingBottom = padBottom,
                 PaddingLeft = innerPaddingLR,
                 PaddingRight = innerPaddingLR
             };

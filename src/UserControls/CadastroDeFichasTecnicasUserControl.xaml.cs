@@ -43,7 +43,7 @@ namespace MiteZo.UserControls
             var view = new FichaTecnicaView(ficha, false);
             // Setting Owner keeps the dialog on top of and modal to the host window given by
             // handle.
-            var wih = new System.Windows.Interop.WindowInteropHelper(view) { Owner = parentOwner };
+            new System.Windows.Interop.WindowInteropHelper(view) { Owner = parentOwner };
 
             return view.ShowDialog().GetValueOrDefault();
         }

@@ -27,10 +27,9 @@ namespace MiteZo.UserControls
         public bool IncluiNota(NotaFiscalDeSaidaDTO nota)
         {
             using var view = new NotaFiscalDeSaidaView(nota, false);
-            var form = (System.Windows.Forms.Form)view;
-            form.ShowDialog();
+            view.ShowDialog();
 
-            return form.DialogResult == System.Windows.Forms.DialogResult.OK;
+            return view.DialogResult == System.Windows.Forms.DialogResult.OK;
 
         }
 

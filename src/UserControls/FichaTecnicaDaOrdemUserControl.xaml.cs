@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Interop;
 using DataTransfer.DTO;
 using GRBase;
 using MiteZo.Views;
@@ -24,12 +23,11 @@ namespace MiteZo.UserControls
 
         /// <summary>
         /// Callback for the view model. Returns true only when the sheet dialog closes with a true
-        /// result. The interop helper sets no owner here.
+        /// result.
         /// </summary>
         public bool CriaNovaFicha(FichaTecnicaPackingDTO ficha, bool isModoConsulta)
         {
             var view = new FichaTecnicaPackingView(ficha, isModoConsulta);
-            var windowInteropHelper = new WindowInteropHelper(view);
             return view.ShowDialog() ?? false;
         }
 

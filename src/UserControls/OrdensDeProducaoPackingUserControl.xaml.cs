@@ -284,7 +284,7 @@ namespace MiteZo.UserControls
 
                 // Only the position of the paper choice is passed on, so the order of the items in
                 // cbPapel must match what WpfPdfBuilder expects.
-                var papeltamanhoIndex = fconfig.cbPapel.SelectedIndex;
+                var indiceDoPapel = fconfig.cbPapel.SelectedIndex;
                 // Orientation is decided by the displayed text. Any other text, or renaming the
                 // item, gives portrait.
                 var paisagem = fconfig.cbOrientacao.Text == "Paisagem";
@@ -292,7 +292,7 @@ namespace MiteZo.UserControls
                 // In a .NET format string, "/" is replaced by the current culture's date
                 // separator. So "dd/MM/yyyy" prints, for example, 05/03/2024 only where that
                 // separator is "/".
-                var indiceDeCabecalho = new Dictionary<string, string>
+                var cabecalho = new Dictionary<string, string>
                 {
                     ["Ordem de Produção"] = viewModel.CabecalhoVM.Id.ToString(),
                     ["Data"] = viewModel.CabecalhoVM.Data.ToString("dd/MM/yyyy"),
@@ -301,7 +301,7 @@ namespace MiteZo.UserControls
 
                 // The grid control itself is rendered, so the PDF shows its current columns and
                 // rows as they are on screen.
-                var pdfStream = WpfPdfBuilder.Build(papeltamanhoIndex, gridProducaoDasEmbaladeiras, "Produção das Embaladeiras", indiceDeCabecalho, Presentation.Infra.Context.Context.NomeDoAplicativo, paisagem);
+                var pdfStream = WpfPdfBuilder.Build(indiceDoPapel, gridProducaoDasEmbaladeiras, "Produção das Embaladeiras", cabecalho, Presentation.Infra.Context.Context.NomeDoAplicativo, paisagem);
 
                 // The PDF stream is first written to a file, and that file is then opened in the
                 // viewer.

@@ -31,7 +31,7 @@ namespace MiteZo.UserControls
         /// <summary>
         /// Each Loaded starts its loop with a fresh token, which Unloaded cancels.
         /// </summary>
-        private CancellationTokenSource cancellationToken = new CancellationTokenSource();
+        private CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
 
         private async Task iniciaLoopAsync()
         {
@@ -39,11 +39,11 @@ namespace MiteZo.UserControls
             {
                 // Refreshes immediately, then once a minute. Cancelling during the delay throws
                 // TaskCanceledException, which the catch swallows to end the loop quietly.
-                while (!cancellationToken.Token.IsCancellationRequested)
+                while (!cancellationTokenSource.Token.IsCancellationRequested)
                 {
                     viewModel.Atualiza();
 
-                    await Task.Delay(TimeSpan.FromMinutes(1), cancellationToken.Token);
+                    await Task.Delay(TimeSpan.FromMinutes(1), cancellationTokenSource.Token);
                 }
             }
             catch
@@ -61,7 +61,7 @@ namespace MiteZo.UserControls
         {
             try
             {
-                cancellationToken = new CancellationTokenSource();
+                cancellationTokenSource = new CancellationTokenSource();
                 await iniciaLoopAsync();
             }
             catch
@@ -73,7 +73,7 @@ namespace MiteZo.UserControls
 
         void userControl_OnUnloaded(object sender, RoutedEventArgs e)
         {
-            cancellationToken.Cancel();
+            cancellationTokenSource.Cancel();
         }
 
         void btAtualizar_OnClick(object sender, RoutedEventArgs e)
@@ -85,15 +85,13 @@ namespace MiteZo.UserControls
         {
             DatePicker datePicker = sender as DatePicker;
 
-            var textBox = tbDataDaProducao;
-
             // The picker is used only to enter a date. Its value goes into the text box as
             // dd/MM/yyyy and is pushed to the bound source right away, then the picker is cleared
             // so choosing the same date again still raises this event.
             if (!datePicker.SelectedDate.HasValue) return;
             
-            textBox.Text = datePicker.SelectedDate.Value.ToString("dd/MM/yyyy");
-            textBox.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+            tbDataDaProducao.Text = datePicker.SelectedDate.Value.ToString("dd/MM/yyyy");
+            tbDataDaProducao.GetBindingExpression(TextBox.TextProperty).UpdateSource();
 
             datePicker.Text = "";
         }

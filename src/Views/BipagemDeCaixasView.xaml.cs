@@ -70,8 +70,8 @@ namespace MiteZo.Views {
         private void btExportarPdf_OnClick(object sender, RoutedEventArgs e) {
             try {
                 viewServices.ShowWaitCursor();
-                var writer = viewModel.GeraPdf();
-                var file = FileWriter.Write(writer);
+                var pdfStream = viewModel.GeraPdf();
+                var file = FileWriter.Write(pdfStream);
                 PdfViewer.View(file);
             }
             catch (Exception exception) {

@@ -27,13 +27,13 @@ namespace MiteZo.Views
         {
             // Only stock items not yet on the sheet are offered; Owner keeps the picker above this
             // window.
-            var telaAS = new SelecaoDeItensDeEstoqueView(itens);
-            telaAS.Owner = this;
+            var selecao = new SelecaoDeItensDeEstoqueView(itens);
+            selecao.Owner = this;
 
             // Cancel or close returns null, which the view model treats as "add nothing".
-            if (!telaAS.ShowDialog().GetValueOrDefault()) return null;
+            if (!selecao.ShowDialog().GetValueOrDefault()) return null;
 
-            return telaAS.ItensSelecionados;
+            return selecao.ItensSelecionados;
         }
 
         private void Window_KeyUp(object sender, KeyEventArgs e)
@@ -67,7 +67,7 @@ namespace MiteZo.Views
 
         }
 
-        private void btExcluirProdutoFicha_Click(object send, RoutedEventArgs e)
+        private void btExcluirProdutoFicha_Click(object sender, RoutedEventArgs e)
         {
             if (gridItensDaFicha.SelectedItem is FichaTecnicaViewModel.ItemVM item)
                 viewModel.RemoveItem(item);

@@ -1,5 +1,4 @@
 using System.Windows;
-using System.Windows.Interop;
 using MiteZo.ViewModels;
 
 namespace MiteZo.Views
@@ -15,10 +14,10 @@ namespace MiteZo.Views
         /// </summary>
         private readonly ManutencaoDeOrdemPackingViewModel viewModel;
 
-        public ManutencaoDeOrdemPackingView(DataTransfer.DTO.OrdemDeProducaoPackingDTO Ordem)
+        public ManutencaoDeOrdemPackingView(DataTransfer.DTO.OrdemDeProducaoPackingDTO ordem)
         {
             InitializeComponent();
-            viewModel = new ManutencaoDeOrdemPackingViewModel(new GRBase.ViewServices(), Ordem);
+            viewModel = new ManutencaoDeOrdemPackingViewModel(new GRBase.ViewServices(), ordem);
             DataContext = viewModel;
         }
 
@@ -28,7 +27,6 @@ namespace MiteZo.Views
             // Passing false for the consultation flag opens the sheet editable; ShowDialog blocks
             // until the sheet window closes.
             var telaFichaTecnica = new FichaTecnicaView(ficha,isModoConsulta);
-            var wih = new WindowInteropHelper(telaFichaTecnica);
             // A closed window without DialogResult yields null, which counts here as not saved.
             return telaFichaTecnica.ShowDialog().GetValueOrDefault();
         }

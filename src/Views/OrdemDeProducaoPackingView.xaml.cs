@@ -1,4 +1,3 @@
-using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.Windows;
 using DataTransfer.DTO;
@@ -24,7 +23,6 @@ namespace MiteZo.Views
         public bool EditaFichaTecnica(FichaTecnicaPackingDTO ficha, bool isModoConsulta)
         {
             FichaTecnicaPackingView window = new(ficha, isModoConsulta);
-            System.Windows.Interop.WindowInteropHelper wih = new(window);
 
             // A null dialog result counts as false, so this returns true only when the sheet
             // dialog closes with true.

@@ -46,7 +46,7 @@ namespace MiteZo.Views
             {
                 // Stopping first makes each pause in typing run exactly one search.
                 timer.Stop();
-                ViewModel.PalletsParaSelecao.Search(tbLocalizarFornecedor.Text);
+                ViewModel.PalletsParaSelecao.Search(tbLocalizarPallet.Text);
             }
             catch (Exception ex)
             {
@@ -59,7 +59,7 @@ namespace MiteZo.Views
         private void btIncluirSelecao_OnClick(object sender, RoutedEventArgs e)
         {
             List<PalletDaProducaoPackingDTO> itens = gridItensParaSelecao.SelectedItems.Cast<PalletDaProducaoPackingDTO>()
-                .Select(i => i).ToList();
+                .ToList();
 
             ViewModel.IncluiItensNaSelecao(itens);
         }
@@ -67,7 +67,7 @@ namespace MiteZo.Views
         private void btRemoverSelecao_OnClick(object sender, RoutedEventArgs e)
         {
             List<PalletDaProducaoPackingDTO> itens = gridItensSelecionados.SelectedItems.Cast<PalletDaProducaoPackingDTO>()
-                .Select(i => i).ToList();
+                .ToList();
 
             ViewModel.RemoveItensDaSelecao(itens);
         }
@@ -97,7 +97,7 @@ namespace MiteZo.Views
             ViewModel.RemoveItensDaSelecao(itens);
         }
 
-        private void tbLocalizarFornecedor_OnTextChanged(object sender, TextChangedEventArgs e)
+        private void tbLocalizarPallet_OnTextChanged(object sender, TextChangedEventArgs e)
         {
             // Restarting resets the interval, so the search runs only 600 ms after the last
             // change.
