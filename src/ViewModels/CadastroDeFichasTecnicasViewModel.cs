@@ -50,9 +50,9 @@ namespace MiteZo.ViewModels
         /// <summary>
         /// These three flags are always true, so the permission checks below never throw.
         /// </summary>
-        public bool IsInclusaoDeEmbaladeiraPermitida => true;
-        public bool IsAlteracaoDeEmbaladeiraPermitida => true;
-        public bool IsExclusaoDeEmbaladeiraPermitida => true;
+        public bool IsInclusaoDeFichaTecnicaPermitida => true;
+        public bool IsAlteracaoDeFichaTecnicaPermitida => true;
+        public bool IsExclusaoDeFichaTecnicaPermitida => true;
 
         public ExtendedObservableCollection<FichaVM> FichasVM { get; } = new ExtendedObservableCollection<FichaVM>();
 
@@ -140,7 +140,7 @@ namespace MiteZo.ViewModels
         {
             try
             {
-                if (!IsInclusaoDeEmbaladeiraPermitida)
+                if (!IsInclusaoDeFichaTecnicaPermitida)
                     throw new Exception("Sem permissão!");
 
                 var fichaTecnica = new FichaTecnicaPackingDTO
@@ -168,7 +168,7 @@ namespace MiteZo.ViewModels
         {
             try
             {
-                if (!IsAlteracaoDeEmbaladeiraPermitida)
+                if (!IsAlteracaoDeFichaTecnicaPermitida)
                     throw new Exception("Sem permissão!");
 
                 // Null and empty selections both count as no selection.
@@ -210,7 +210,7 @@ namespace MiteZo.ViewModels
         {
             try
             {
-                if (!IsExclusaoDeEmbaladeiraPermitida)
+                if (!IsExclusaoDeFichaTecnicaPermitida)
                     throw new Exception("Sem permissão!");
 
                 if (FichasSelecionadas == null || FichasSelecionadas.Any() == false)

@@ -174,9 +174,9 @@ namespace MiteZo.ViewModels
             if (palletsSelecionados == null)
                 return;
             PalletsVM.ClearAll();
-            foreach (PalletDaProducaoPackingDTO pacote in palletsSelecionados)
+            foreach (PalletDaProducaoPackingDTO pallet in palletsSelecionados)
             {
-                PalletsVM.AddItem(new PalletVM(pacote));
+                PalletsVM.AddItem(new PalletVM(pallet));
             }
         }
         /// <summary>

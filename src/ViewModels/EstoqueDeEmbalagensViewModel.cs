@@ -15,7 +15,7 @@ namespace MiteZo.ViewModels
 
         public ExtendedObservableCollection<EmbaladeiraVM> EmbaladeirasVM { get; } = new ExtendedObservableCollection<EmbaladeiraVM>();
         public System.Func<bool> AtribuiVisibilidadeDasColunas;
-        private List<EmbaladeiraVM> dt = new List<EmbaladeiraVM>();
+        private List<EmbaladeiraVM> embaladeirasSelecionadas = new List<EmbaladeiraVM>();
 
         public List<EmbaladeiraDTO> Embaladeiras
         {
@@ -35,13 +35,13 @@ namespace MiteZo.ViewModels
 
         public List<EmbaladeiraVM> EmbaladeirasSelecionadas
         {
-            get => dt;
+            get => embaladeirasSelecionadas;
             set
             {
-                if (Equals(dt, value))
+                if (Equals(embaladeirasSelecionadas, value))
                     return;
 
-                dt = value;
+                embaladeirasSelecionadas = value;
                 Notify();
             }
         }

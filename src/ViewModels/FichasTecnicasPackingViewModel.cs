@@ -151,11 +151,11 @@ namespace MiteZo.ViewModels {
 				if(!this.view.Confirm("Confirma a exclusão?")) {
 					return;
 				}
-				var fichasParaExcluir = FichasSelecionadas.Select(e => e.Id).ToArray();
+				var idsParaExcluir = FichasSelecionadas.Select(e => e.Id).ToArray();
 
 				this.view.ShowWaitCursor();
 				// All selected Ids go in one request, after the user confirms.
-				RestClient.Post("PackingAPI/FichasTecnicas/ExcluiFichas", fichasParaExcluir);
+				RestClient.Post("PackingAPI/FichasTecnicas/ExcluiFichas", idsParaExcluir);
 				this.view.ShowDefaultCursor();
 
 				Atualiza();

@@ -39,15 +39,15 @@ namespace MiteZo.ViewModels
         private List<PackingHouseDTO> packinghouses;
         private PackingHouseDTO packinghouse;
 
-        private bool bp;
+        private bool isModoConsulta;
         public bool IsModoConsulta
         {
-            get => bp;
+            get => isModoConsulta;
             set
             {
-                if (bp == value) return;
+                if (isModoConsulta == value) return;
 
-                bp = value;
+                isModoConsulta = value;
                 Notify(nameof(IsModoConsulta));
             }
         }
@@ -474,8 +474,6 @@ namespace MiteZo.ViewModels
 
         private void inicializaFichas()
         {
-            // This local copy of the field is only a shorthand for the checks below.
-            var ordem = this.ordem;
             if (ordem.IdFichaTecnica1 != null)
             {
                 fichaTecnica1 = RestClient.Get<FichaTecnicaPackingDTO>("PackingAPI/FichasTecnicas/Ficha", ordem.IdFichaTecnica1.Value);

@@ -161,13 +161,11 @@ namespace MiteZo.ViewModels
             {
                 get
                 {
-                    decimal total;
                     decimal? media;
                     var soma = NumeroDeContentores;
                     var pesoLiquidoTotal = PesoLiquidoTotal;
-                    // Both operands are nullable, so a null count or weight gives a null average
-                    // rather than an exception. Only a count of exactly zero reaches the catch,
-                    // where DivideByZeroException turns the average into 0.
+                    // A null weight gives a null average. A null count fails in the cast and a
+                    // count of zero divides by zero; the catch turns either into 0.
                     try
                     {
                         // Example: 4 containers totalling 1000 kg gives an average of 250 kg per
@@ -176,8 +174,7 @@ namespace MiteZo.ViewModels
                     }
                     catch
                     {
-                        total = 0;
-                        media = total;
+                        media = 0;
                     }
                     return media;
                 }
@@ -600,14 +597,14 @@ namespace MiteZo.ViewModels
             #endregion
         }
 
-        public bool IsInclusaoDeOrdemPermitida => Login.PodeAcessar((int)Funcionalidades.IncluirOrdemDeProducaopacking);
+        public bool IsInclusaoDeOrdemPermitida => Login.PodeAcessar(Funcionalidades.IncluirOrdemDeProducaopacking);
 
-        public bool IsAlteracaoDeOrdemPermitida => Login.PodeAcessar((int)Funcionalidades.AlterarOrdemDeProducaoPacking);
+        public bool IsAlteracaoDeOrdemPermitida => Login.PodeAcessar(Funcionalidades.AlterarOrdemDeProducaoPacking);
 
-        public bool IsExclusaoDeOrdemPermitida => Login.PodeAcessar((int)Funcionalidades.ExcluirOrdemDeProducaoPacking);
+        public bool IsExclusaoDeOrdemPermitida => Login.PodeAcessar(Funcionalidades.ExcluirOrdemDeProducaoPacking);
 
         public bool IsInclusaodeNotasFiscaisDeSaidaHabilitada => 
-            Login.PodeAcessar((int)Funcionalidades.IncluirNotasFiscaisDeSaidaRelacionadasAoSistemaDeProducaoPacking);
+            Login.PodeAcessar(Funcionalidades.IncluirNotasFiscaisDeSaidaRelacionadasAoSistemaDeProducaoPacking);
 
         /// <summary>
         /// The value is returned as a Visibility member name rather than the enum, so the view can
@@ -721,7 +718,7 @@ namespace MiteZo.ViewModels
             }
         }
 
-        public OrdemDeProducaoVM OrdemSelecionada => OrdensSelecionadas != null && OrdensSelecionadas.Count == 1 ? OrdensSelecionadas.First() : (OrdemDeProducaoVM)null;
+        public OrdemDeProducaoVM OrdemSelecionada => OrdensSelecionadas != null && OrdensSelecionadas.Count == 1 ? OrdensSelecionadas.First() : null;
 
         private Domain.entity.Lavoura lavouraDeOrigem;
         public Domain.entity.Lavoura LavouraDeOrigem
@@ -1518,13 +1515,13 @@ namespace MiteZo.ViewModels
                     throw new Exception("Ordem sem identificação do packing house");
                 }
 
-                var camposOrigem = new ParametrosDeCriacaoDePalletsDTO
+                var parametros = new ParametrosDeCriacaoDePalletsDTO
                 {
                     NumeroDePallets = 0,
                     IdOrdemDeProducao = this.Ordem.Id
                 };
 
-                if (!view.EditaParametrosDeCriacaoDeNovosPallets(camposOrigem))
+                if (!view.EditaParametrosDeCriacaoDeNovosPallets(parametros))
                     return;
 
                 // A missing farm gives variety id 0. The lookup then fails and raises the variety
@@ -1536,15 +1533,15 @@ namespace MiteZo.ViewModels
                 }
 
                 var novosPallets = new List<PalletDaProducaoPackingDTO>();
-                for (var k = 0; k < camposOrigem.NumeroDePallets.Value; k++)
+                for (var k = 0; k < parametros.NumeroDePallets.Value; k++)
                 {
                     var pallet = new PalletDaProducaoPackingDTO
                     {
                         IdOrdemDeProducao = this.Ordem.Id,
-                        IdFichaTecnica = camposOrigem.IdFichaTecnica.Value,
+                        IdFichaTecnica = parametros.IdFichaTecnica.Value,
                         IdPackingHouse = this.Ordem.IdPackingHouse.Value,
-                        DescricaoDaFichaTecnica = camposOrigem.DescricaoDaFichaTecnica,
-                        PesoDaFichaTecnica = camposOrigem.PesoDaFichaTecnica,
+                        DescricaoDaFichaTecnica = parametros.DescricaoDaFichaTecnica,
+                        PesoDaFichaTecnica = parametros.PesoDaFichaTecnica,
                         Variedade = variedade.Nome,
                         Cor = variedade.Cor,
                         CaixasDetalhadas = new List<PalletDaProducaoPackingDTO.CaixaPackingDTO>()
@@ -1564,9 +1561,9 @@ namespace MiteZo.ViewModels
                         Id = id.Id,
                         NumeroDoPallet = id.Dados.ToInt(),
                         IdOrdemDeProducao = this.Ordem.Id,
-                        IdFichaTecnica = camposOrigem.IdFichaTecnica.Value,
+                        IdFichaTecnica = parametros.IdFichaTecnica.Value,
                         IdPackingHouse = this.Ordem.IdPackingHouse.Value,
-                        DescricaoDaFichaTecnica = camposOrigem.DescricaoDaFichaTecnica
+                        DescricaoDaFichaTecnica = parametros.DescricaoDaFichaTecnica
                     };
                     Ordem.RegistroDaProducao.Add(palletDaProducao);
                     // Pallets are grouped on screen by technical sheet description, matching how
@@ -2068,13 +2065,12 @@ namespace MiteZo.ViewModels
         {
             // All groups are flattened and the selected rows returned. TOTAL rows never report as
             // selected.
-            var selecionados = GruposDePalletsProduzidosVM.
+            return GruposDePalletsProduzidosVM.
                 SelectMany(g => g.Pallets, (g, p) => new
                 {
                     g,
                     p
                 }).Where(c => c.p.IsSelecionado).Select(c => c.p).ToList();
-            return selecionados;
         }
     }
 }

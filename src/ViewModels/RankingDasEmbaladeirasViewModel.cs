@@ -2,7 +2,6 @@ namespace MiteZo.ViewModels {
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
-	using System.Runtime.CompilerServices;
 	using DataTransfer.DTO;
 	using Facilities.classes;
 	using Facilities.Caches;

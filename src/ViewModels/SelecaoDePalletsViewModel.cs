@@ -54,9 +54,9 @@ namespace MiteZo.ViewModels {
 				// refreshed per item; ResetBindings below refreshes once.
 				this.PalletsParaSelecao.RaiseListChangedEvents = false;
 				this.PalletsSelecionados.RaiseListChangedEvents = false;
-				foreach(var d in itensAMover) {
-					this.PalletsSelecionados.AddItem(d);
-					this.PalletsParaSelecao.RemoveItem(d);
+				foreach(var pallet in itensAMover) {
+					this.PalletsSelecionados.AddItem(pallet);
+					this.PalletsParaSelecao.RemoveItem(pallet);
 				}
 				this.PalletsParaSelecao.RaiseListChangedEvents = true;
 				this.PalletsSelecionados.RaiseListChangedEvents = true;
@@ -76,9 +76,9 @@ namespace MiteZo.ViewModels {
 			try {
 				this.PalletsParaSelecao.RaiseListChangedEvents = false;
 				this.PalletsSelecionados.RaiseListChangedEvents = false;
-				foreach(var d in itensARemover) {
-					this.PalletsParaSelecao.AddItem(d);
-					this.PalletsSelecionados.RemoveItem(d);
+				foreach(var pallet in itensARemover) {
+					this.PalletsParaSelecao.AddItem(pallet);
+					this.PalletsSelecionados.RemoveItem(pallet);
 				}
 				this.PalletsParaSelecao.RaiseListChangedEvents = true;
 				this.PalletsSelecionados.RaiseListChangedEvents = true;
