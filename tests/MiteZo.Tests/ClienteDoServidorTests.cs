@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using DataTransfer.DTO;
 using Facilities.Caches;
 using Facilities.classes;

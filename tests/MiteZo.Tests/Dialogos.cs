@@ -22,8 +22,8 @@ namespace MiteZo.Tests
             {
                 foreach (var form in Application.OpenForms.Cast<Form>().ToList())
                 {
-                    var texto = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                    mensagens.Add((string)texto?.GetValue(form) ?? form.Text);
+                    var campoDoTexto = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                    mensagens.Add((string)campoDoTexto?.GetValue(form) ?? form.Text);
                     form.DialogResult = resposta;
                     form.Close();
                 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using DataTransfer.DTO;
@@ -100,7 +99,7 @@ namespace MiteZo.Tests
                 nota = n;
                 using (var form = new NotaFiscalDeSaidaView(n, false))
                 {
-                    form.Shown += (s, e) => ((Button)form.AcceptButton).PerformClick();
+                    form.Shown += (s, e) => form.AcceptButton.PerformClick();
                     form.ShowDialog();
                     return form.DialogResult == DialogResult.OK;
                 }

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using DataTransfer.DTO;
-using Facilities.Caches;
 using GRBase;
-using MiteZo.Builders;
 using MiteZo.ViewModels;
 using WebserviceClients.Rest;
 using Xunit;
@@ -142,11 +140,11 @@ namespace MiteZo.Tests
             RestClient.Post("PackingAPI/EntradaDeMateriaPrima/SalvaEntrada", new EntradaDeMateriaPrimaPackingDTO { IdOrdemDeProducao = id, NumeroDeContentores = 4, PesoMedioPorContentor = 250, PesoLiquidoTotal = 1000 });
             bipa(criaPallets(1).Single(), embaladeira.Id, 4);
 
-            var tela2 = new TelaDeOrdens();
+            var outraTela = new TelaDeOrdens();
             VM outra = null;
             Assert.Empty(Dialogos.Responde(() =>
             {
-                outra = new VM(tela2);
+                outra = new VM(outraTela);
                 outra.NodeSelecionado = outra.Nodes.Single(n => (int)n.Dados == 1).Nodes.Single(n => (int)n.Dados == 2032).Nodes.Single(n => (int)n.Dados == 6);
                 outra.OrdensSelecionadas = outra.Ordens.Where(o => o.Id == id).ToList();
             }));

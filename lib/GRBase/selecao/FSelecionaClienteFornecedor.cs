@@ -15,7 +15,7 @@ namespace GRBase.selecao
         public FSelecionaClienteFornecedor(List<ClienteFornecedorDTO> clientes)
         {
             var lista = new ListBox();
-            lista.Items.AddRange(clientes.Select(c => (object)c.Nome).ToArray());
+            lista.Items.AddRange(clientes.Select(c => c.Nome).ToArray());
             DialogoForms.Monta(this, "Seleção de cliente / fornecedor", lista, new Size(400, 400), () =>
             {
                 if (lista.SelectedIndex < 0)

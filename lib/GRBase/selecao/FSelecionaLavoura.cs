@@ -15,7 +15,7 @@ namespace GRBase.selecao
         public FSelecionaLavoura(List<LavouraProxy> lavouras)
         {
             var lista = new ListBox();
-            lista.Items.AddRange(lavouras.Select(l => (object)$"{l.AnoESafra} - {l.NomeDaFazenda} - {l.CodigoENomeDoTalhao}").ToArray());
+            lista.Items.AddRange(lavouras.Select(l => $"{l.AnoESafra} - {l.NomeDaFazenda} - {l.CodigoENomeDoTalhao}").ToArray());
             DialogoForms.Monta(this, "Seleção de lavoura", lista, new Size(400, 400), () =>
             {
                 if (lista.SelectedIndex < 0)

@@ -29,7 +29,7 @@ namespace Facilities.classes
         /// <summary>The saved value as a number; null when missing or not a number.</summary>
         public static int? GetPreferenciaAsInt(string chave)
         {
-            return int.TryParse(GetPreferencia(chave), out var valor) ? valor : (int?)null;
+            return int.TryParse(GetPreferencia(chave), out var valor) ? valor : null;
         }
 
         /// <summary>Saves the value on the server, then in the session's copy.</summary>

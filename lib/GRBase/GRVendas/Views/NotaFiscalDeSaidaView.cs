@@ -26,9 +26,9 @@ namespace GRVendas.Views
             txtPlaca = new TextBox { Text = nota.PlacaDoVeiculo, ReadOnly = isModoConsulta, CharacterCasing = CharacterCasing.Upper, Width = 120 };
 
             var itens = new ListBox { Dock = DockStyle.Fill };
-            itens.Items.AddRange(nota.Itens.Select(i => (object)$"{i.Quantidade:#,##0.##} {i.AbreviaturaDaUnidadeDeMedida} - {i.ItemDeEstoque?.Nome} {i.Especificacoes}").ToArray());
+            itens.Items.AddRange(nota.Itens.Select(i => $"{i.Quantidade:#,##0.##} {i.AbreviaturaDaUnidadeDeMedida} - {i.ItemDeEstoque?.Nome} {i.Especificacoes}").ToArray());
             var volumes = new ListBox { Dock = DockStyle.Fill };
-            volumes.Items.AddRange(nota.Volumes.Select(v => (object)$"{v.Quantidade} {v.Especie} - peso bruto {v.PesoBruto:#,##0.##} kg, líquido {v.PesoLiquido:#,##0.##} kg").ToArray());
+            volumes.Items.AddRange(nota.Volumes.Select(v => $"{v.Quantidade} {v.Especie} - peso bruto {v.PesoBruto:#,##0.##} kg, líquido {v.PesoLiquido:#,##0.##} kg").ToArray());
 
             var campos = new TableLayoutPanel { ColumnCount = 2 };
             campos.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
@@ -43,7 +43,7 @@ namespace GRVendas.Views
             campos.RowStyles.Add(new RowStyle(SizeType.Percent, 60));
             campos.RowStyles.Add(new RowStyle(SizeType.Percent, 40));
 
-            DialogoForms.Monta(this, "Nota fiscal de saída", campos, new Size(560, 380), isModoConsulta ? null : (Func<bool>)salva);
+            DialogoForms.Monta(this, "Nota fiscal de saída", campos, new Size(560, 380), isModoConsulta ? null : salva);
         }
 
         private static void adicionaLinha(TableLayoutPanel campos, string rotulo, Control controle)
