@@ -299,9 +299,9 @@ public class OrdemDeProducaoPackingViewModel : VmBase
     {
         get
         {
-            // Fetched once, the order's product's sheets sorted by description; it stays cached
-            // until IdProduto or IncluiFichaTecnica sets it to null.
-            return fichas ??= RestClient.Get<List<FichaTecnicaPackingDTO>>("PackingAPI/FichasTecnicas").Where(ficha => ficha.Produto?.Id == ordem.IdProduto).OrderBy(ficha=> ficha.Descricao).ToList();
+            // Fetched once and sorted by description; it stays cached until IdProduto or
+            // IncluiFichaTecnica sets it to null.
+            return fichas ??= RestClient.Get<List<FichaTecnicaPackingDTO>>("PackingAPI/FichasTecnicas").OrderBy(ficha=> ficha.Descricao).ToList();
         }
     }
 

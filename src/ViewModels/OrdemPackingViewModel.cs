@@ -265,11 +265,10 @@ namespace MiteZo.ViewModels
         public FichaTecnicaPackingDTO FichaTecnica3 => fichaTecnica3;
 
         /// <summary>
-        /// The order's product's sheets, sorted by description for display. The result stays cached
-        /// until the field is set to null, which happens after a new sheet is added or the product
-        /// changes.
+        /// Sorted by description for display. The result stays cached until the field is set to
+        /// null, which happens after a new sheet is added or the product changes.
         /// </summary>
-        public List<FichaTecnicaPackingDTO> Fichas => fichas ?? (fichas = RestClient.Get<List<FichaTecnicaPackingDTO>>("PackingAPI/FichasTecnicas").Where(ficha => ficha.Produto?.Id == ordem.IdProduto).OrderBy(ficha => ficha.Descricao).ToList());
+        public List<FichaTecnicaPackingDTO> Fichas => fichas ?? (fichas = RestClient.Get<List<FichaTecnicaPackingDTO>>("PackingAPI/FichasTecnicas").OrderBy(ficha => ficha.Descricao).ToList());
         public List<PackingHouseDTO> PackingHouses => packinghouses ?? (packinghouses = RestClient.Get<List<PackingHouseDTO>>("PackingAPI/PackingHouses/ListaPackingHouses"));
         public List<ClienteFornecedorDTO> Clientes => Cache.ClienteFornecedorCache.Clientes;
         /// <summary>

@@ -181,7 +181,8 @@ namespace MiteZo.Tests
         public void EscolheFichaEVeSeusItensQueOProdutoDepoisLimpa()
         {
             var ficha = criaFicha();
-            var editor = new OrdemDeProducaoPackingViewModel(new JanelaDaOrdem(), ordemEmBranco()) { IdProduto = 2 };
+            // Read before a product is chosen, as the editor opens.
+            var editor = new OrdemDeProducaoPackingViewModel(new JanelaDaOrdem(), ordemEmBranco());
             Assert.Contains(editor.Fichas, f => f.Id == ficha.Id);
 
             editor.IdFichaTecnica1 = ficha.Id;
@@ -191,10 +192,10 @@ namespace MiteZo.Tests
             Assert.Equal("Caixa de papelão 5 kg", item.Produto);
             Assert.Equal(2, item.Quantidade);
 
-            // Sheets belong to the product: changing it afterwards clears the choice, and the combo must show it.
+            // Choosing the product afterwards clears the choice, and the combo must show it.
             var avisos = new List<string>();
             editor.PropertyChanged += (s, e) => avisos.Add(e.PropertyName);
-            editor.IdProduto = 1;
+            editor.IdProduto = editor.Produtos.First().Id;
             Assert.Null(editor.IdFichaTecnica1);
             Assert.Contains(nameof(editor.IdFichaTecnica1), avisos);
             Assert.Null(editor.DescricaoDaFichaTecnica1);
@@ -204,7 +205,8 @@ namespace MiteZo.Tests
         public void CriaFichaPeloEditorEAVeOferecida()
         {
             var janela = new JanelaDaOrdem();
-            var editor = new OrdemDeProducaoPackingViewModel(janela, ordemEmBranco()) { IdProduto = 2 };
+            var editor = new OrdemDeProducaoPackingViewModel(janela, ordemEmBranco());
+            editor.IdProduto = editor.Produtos.First().Id;
             var descricao = unico("Ficha do editor");
             Assert.DoesNotContain(editor.Fichas, f => f.Descricao == descricao);
             var tela = new Tela();
